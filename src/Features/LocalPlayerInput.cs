@@ -28,9 +28,9 @@ internal static class LocalPlayerInput
             canAct: CanAct(player),
             busy: IsBusy(player),
             twoHanded: player.twoHanded,
-            timeSinceSwitchingSlots: player.timeSinceSwitchingSlots,
-            currentItemSlot: player.currentItemSlot,
-            itemSlotCount: player.ItemSlots.Length);
+            timeSinceSwitch: player.timeSinceSwitchingSlots,
+            currentSlot: player.currentItemSlot,
+            slotCount: player.ItemSlots.Length);
         return true;
     }
 

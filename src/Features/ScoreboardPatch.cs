@@ -1,6 +1,7 @@
 using System;
 using ZalleZa.Core;
 using ZalleZa.Features.Hud;
+using ZalleZa.Features.Remains;
 using HarmonyLib;
 
 namespace ZalleZa.Features

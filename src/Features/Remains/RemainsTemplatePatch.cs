@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using HarmonyLib;
-using LethalLib.Modules.Items;
+using static LethalLib.Modules.Items;
 using UnityEngine;
 
 namespace ZalleZa.Features.Remains

@@ -1,0 +1,104 @@
+// Stand-in for Unity Netcode's FastBufferWriter/FastBufferReader and Unity.Collections.Allocator, only what the plug-in calls.
+using System;
+using System.Runtime.InteropServices;
+using Unity.Collections;
+
+namespace Unity.Collections
+{
+    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
+}
+
+namespace Unity.Netcode
+{
+    internal static class SizeOf<T> where T : unmanaged
+    {
+        // The value's in-memory size (bool is 1 byte, as the library writes it).
+        public static readonly int Value = MemoryMarshal.AsBytes(new T[1].AsSpan()).Length;
+    }
+
+    /// <summary>Growing byte buffer with the library's limits: writes past MaxCapacity throw OverflowException.</summary>
+    public partial class FastBufferWriter : IDisposable
+    {
+        private byte[] _buffer;
+        public int Position { get; set; }
+        public int Length { get; private set; }
+        public int Capacity => _buffer.Length;
+        public int MaxCapacity { get; }
+
+        public FastBufferWriter(int size, Allocator allocator, int maxSize = -1)
+        {
+            _buffer = new byte[Math.Max(0, size)];
+            MaxCapacity = maxSize < size ? size : maxSize;
+        }
+
+        public bool TryBeginWrite(int bytes)
+        {
+            int needed = Position + bytes;
+            if (needed > MaxCapacity) return false;
+            if (needed > _buffer.Length) Array.Resize(ref _buffer, Math.Min(MaxCapacity, Math.Max(needed, _buffer.Length * 2)));
+            return true;
+        }
+
+        private Span<byte> Take(int bytes)
+        {
+            if (!TryBeginWrite(bytes)) throw new OverflowException("Writing past the end of the buffer");
+            var span = new Span<byte>(_buffer, Position, bytes);
+            Position += bytes;
+            Length = Math.Max(Length, Position);
+            return span;
+        }
+
+        public void WriteValueSafe<T>(in T value) where T : unmanaged
+        {
+            T copy = value;
+            MemoryMarshal.Write(Take(SizeOf<T>.Value), ref copy);
+        }
+
+        public void WriteBytesSafe(byte[] value, int size = -1, int offset = 0)
+        {
+            if (size < 0) size = value.Length - offset;
+            new ReadOnlySpan<byte>(value, offset, size).CopyTo(Take(size));
+        }
+
+        public byte[] ToArray() => new ReadOnlySpan<byte>(_buffer, 0, Length).ToArray();
+        public void Dispose() { }
+    }
+
+    /// <summary>Reads what a FastBufferWriter wrote; reads past the end throw OverflowException.</summary>
+    public partial class FastBufferReader : IDisposable
+    {
+        private readonly byte[] _buffer;
+        public int Position { get; set; }
+        public int Length { get; }
+
+        public FastBufferReader(byte[] buffer, Allocator copyAllocator, int length = -1, int offset = 0)
+        {
+            Length = length < 0 ? buffer.Length - offset : length;
+            _buffer = new ReadOnlySpan<byte>(buffer, offset, Length).ToArray();
+        }
+
+        public FastBufferReader(FastBufferWriter writer, Allocator copyAllocator, int length = -1, int offset = 0)
+            : this(writer.ToArray(), copyAllocator, length, offset) { }
+
+        public bool TryBeginRead(int bytes) => bytes >= 0 && Position + bytes <= Length;
+
+        private ReadOnlySpan<byte> Take(int bytes)
+        {
+            if (!TryBeginRead(bytes)) throw new OverflowException("Reading past the end of the buffer");
+            var span = new ReadOnlySpan<byte>(_buffer, Position, bytes);
+            Position += bytes;
+            return span;
+        }
+
+        public void ReadValueSafe<T>(out T value) where T : unmanaged => value = MemoryMarshal.Read<T>(Take(SizeOf<T>.Value));
+
+        public void ReadBytesSafe(ref byte[] value, int size, int offset = 0)
+        {
+            if (value == null) throw new ArgumentNullException(nameof(value));
+            if (offset + size > value.Length) throw new ArgumentException("Target array too small");
+            Take(size).CopyTo(new Span<byte>(value, offset, size));
+        }
+
+        public void Dispose() { }
+    }
+}

@@ -1,0 +1,128 @@
+using System.Collections.Generic;
+using System.IO;
+using Xunit;
+using ZalleZa.Core;
+using ZalleZa.Core.Cosmetics;
+
+namespace ZalleZa.Tests.Core;
+
+public class CosmeticsRulesTests
+{
+    [Fact]
+    public void Codec_RoundTripsAndRefusesBadPayloads()
+    {
+        var sent = new PointsMessage(340, -60, PointsReason.Purchase, true, 25);
+        byte[] bytes = PointsCodec.Encode(sent);
+        PointsMessage got = PointsCodec.Decode(bytes);
+        Assert.Equal((340, -60, PointsReason.Purchase, true, 25),
+            (got.Points, got.Delta, got.Reason, got.Enabled, got.Percent));
+
+        byte[] otherVersion = (byte[])bytes.Clone();
+        otherVersion[0]++;
+        Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(otherVersion));
+        Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(bytes[..^1]));
+        Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(new byte[0]));
+    }
+
+    [Fact]
+    public void State_ReportsOnlyChangesBetweenCreditsAndPoints()
+    {
+        var state = new HostCosmeticsState();
+        Assert.False(state.PricesInPoints);
+        Assert.True(state.Apply(new PointsMessage(10, 0, PointsReason.Sync, true, 20)));
+        Assert.True(state.Known && state.PricesInPoints);
+        Assert.Equal((10, 20), (state.Points, state.Percent));
+        Assert.False(state.Apply(new PointsMessage(30, 20, PointsReason.Sale, true, 20)));
+        Assert.Equal(30, state.Points);
+        Assert.True(state.Apply(new PointsMessage(30, 0, PointsReason.Sync, false, 20)));
+        Assert.False(state.PricesInPoints);
+        Assert.False(state.Reset()); // already in credits
+        Assert.False(state.Known);
+
+        state.Apply(new PointsMessage(5, 0, PointsReason.Sync, true, 20));
+        Assert.True(state.Reset());
+        Assert.Equal(0, state.Points);
+    }
+
+    [Fact]
+    public void Points_EarnSpendAfford()
+    {
+        Assert.Equal(100, PointsRules.EarnedFromSale(500, 20));
+        Assert.Equal(0, PointsRules.EarnedFromSale(4, 20));
+        Assert.Equal(0, PointsRules.EarnedFromSale(500, 0));
+        Assert.Equal(40, PointsRules.Spend(100, 60));
+        Assert.Equal(0, PointsRules.Spend(50, 60));
+        Assert.True(PointsRules.CanAfford(60, 60));
+        Assert.False(PointsRules.CanAfford(59, 60));
+    }
+
+    [Fact]
+    public void Purchase_RefusesAndChargesOnlyWhenDue()
+    {
+        Assert.True(PurchaseRules.ShouldRefuse(true, 60, false, 59, false));
+        Assert.True(PurchaseRules.ShouldRefuse(true, 60, false, 100, true));
+        Assert.False(PurchaseRules.ShouldRefuse(true, 60, false, 60, false));
+        Assert.False(PurchaseRules.ShouldRefuse(true, 60, true, 0, false));
+        Assert.False(PurchaseRules.ShouldRefuse(false, 0, false, 0, true));
+
+        Assert.True(PurchaseRules.ShouldCharge(true, 60, false, true));
+        Assert.False(PurchaseRules.ShouldCharge(true, 60, true, true));
+        Assert.False(PurchaseRules.ShouldCharge(true, 60, false, false));
+        Assert.False(PurchaseRules.ShouldCharge(false, 60, false, true));
+    }
+
+    [Fact]
+    public void Save_OnlyHostsOwnFileInOrbit()
+    {
+        Assert.True(SaveRules.ShouldSavePoints(true, false, true, false, false));
+        Assert.False(SaveRules.ShouldSavePoints(false, false, true, false, false));
+        Assert.False(SaveRules.ShouldSavePoints(true, true, true, false, false));
+        Assert.False(SaveRules.ShouldSavePoints(true, false, false, false, false));
+        Assert.False(SaveRules.ShouldSavePoints(true, false, true, true, false));
+        Assert.False(SaveRules.ShouldSavePoints(true, false, true, false, true));
+    }
+
+    [Fact]
+    public void Cosmetic_SuitsAndDecorNotUpgrades()
+    {
+        Assert.True(CosmeticRules.IsCosmetic(0, false, true, false));   // suit in stock
+        Assert.True(CosmeticRules.IsCosmetic(1, false, false, true));   // rotating decor
+        Assert.False(CosmeticRules.IsCosmetic(1, false, true, false));  // upgrade
+        Assert.False(CosmeticRules.IsCosmetic(1, true, false, true));   // ship's own furniture
+    }
+
+    [Fact]
+    public void StoreText_RewritesPricesHeaderConfirmAndMarker()
+    {
+        var prices = new Dictionary<string, int> { ["Bee suit"] = 80, ["Bee suit XL"] = 120 };
+        string store = "\nSTORE\n* Bee suit  //  Price: $60\n* Bee suit XL // Price:$ 90\n* Teleporter  //  Price: $375\n";
+        string shown = StoreText.ShowPointPrices(store, prices, Language.English);
+        Assert.Contains("* Bee suit  //  Price: 80 points\n", shown);
+        Assert.Contains("* Bee suit XL // Price:120 points\n", shown);
+        Assert.Contains("* Teleporter  //  Price: $375", shown);
+        Assert.Contains("Price: 80 pontos", StoreText.ShowPointPrices(store, prices, Language.Portuguese));
+        Assert.Equal(store, StoreText.ShowPointPrices(store, new Dictionary<string, int>(), Language.English));
+
+        string headed = StoreText.AddPointsHeader(store, 42, Language.English);
+        Assert.StartsWith("\nYour cosmetic points: 42\n\nSTORE", headed);
+        Assert.Equal(headed, StoreText.AddPointsHeader(headed, 42, Language.English));
+
+        string confirm = StoreText.ShowConfirmCost("Total cost of item: $0.\nCONFIRM or DENY", 80, Language.English);
+        Assert.Equal("Total cost of item: 80 points.\nCONFIRM or DENY", confirm);
+        Assert.Contains("80 pontos", StoreText.ShowConfirmCost("Confirmar?", 80, Language.Portuguese));
+
+        string command = CosmeticTexts.Format(Language.English, "points_command", StoreText.PointsMarker, "20");
+        Assert.Contains("20%", command);
+        Assert.Contains("Cosmetic points: 7", StoreText.FillPointsMarker(command, 7));
+        Assert.Contains("80", CosmeticTexts.Format(Language.Portuguese, "not_enough", "80", "10"));
+    }
+
+    [Fact]
+    public void Catalog_HasOneFreeAndOnePaidSuitWithDistinctResources()
+    {
+        Assert.Contains(JokeSuitCatalog.Suits, s => s.Free && s.PricePoints == 0);
+        Assert.Contains(JokeSuitCatalog.Suits, s => !s.Free && s.PricePoints > 0);
+        Assert.Equal(JokeSuitCatalog.Suits.Count, new HashSet<string>(
+            System.Linq.Enumerable.Select(JokeSuitCatalog.Suits, s => s.ResourceName)).Count);
+    }
+}
