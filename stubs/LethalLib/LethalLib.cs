@@ -64,7 +64,6 @@ namespace LethalLib.Modules
             public UnlockableItem unlockable;
             public StoreType StoreType;
             public int price;
-            public TerminalNode buyNode1, buyNode2, itemInfo;
         }
 
         public static readonly List<RegisteredUnlockable> registeredUnlockables = new List<RegisteredUnlockable>();
@@ -76,7 +75,7 @@ namespace LethalLib.Modules
         {
             GamePatches.Ensure();
             registeredUnlockables.Add(new RegisteredUnlockable
-            { unlockable = unlockable, StoreType = storeType, price = price, buyNode1 = buyNode1, buyNode2 = buyNode2, itemInfo = itemInfo });
+            { unlockable = unlockable, StoreType = storeType, price = price });
             Prices[unlockable] = price;
             // Ship upgrades are sold all the time: the terminal stand-in lists them by name with this price.
             if (storeType == StoreType.ShipUpgrade) Terminal.UnlockablePrices[unlockable.unlockableName] = price;

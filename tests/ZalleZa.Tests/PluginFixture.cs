@@ -1,15 +1,14 @@
 using System;
 using System.IO;
 using BepInEx.Bootstrap;
-using Xunit;
-
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
+using UnityEngine;
 
 namespace ZalleZa.Tests;
 
-/// Starts the plug-in once per test run through the stand-in loader, as BepInEx does: the game's
-/// singletons and the plug-in's statics are process-wide, so every test shares this start.
-public sealed class PluginFixture
+/// The fixture: starts the plug-in once per test run through the stand-in loader, as BepInEx does
+/// (its Harmony patches last for the process), then lays out a new game for each test. Tests run
+/// one at a time: the game's singletons and the plug-in's statics are process-wide.
+public static class TestGame
 {
     public static string ConfigFolder { get; } = Path.Combine(Path.GetTempPath(), "zalleza-tests-" + Guid.NewGuid().ToString("N"));
 
@@ -20,8 +19,15 @@ public sealed class PluginFixture
         return true;
     });
 
-    public PluginFixture() => _ = Started.Value;
-}
+    public static void StartPlugin() => _ = Started.Value;
 
-[CollectionDefinition("Plugin")]
-public sealed class PluginCollection : ICollectionFixture<PluginFixture> { }
+    /// A fresh game: the plug-in started, every object of the last test gone, the game's scenes
+    /// laid out as host or client, and one frame run so the objects' Start has run.
+    public static void New(bool asHost = true)
+    {
+        StartPlugin();
+        EngineLoop.Reset();
+        GameScene.Load(asHost);
+        EngineLoop.Frame();
+    }
+}

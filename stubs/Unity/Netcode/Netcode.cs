@@ -99,7 +99,7 @@ namespace Unity.Netcode
 
         private readonly NetworkManager _manager;
         private readonly Dictionary<string, HandleNamedMessageDelegate> _handlers = new Dictionary<string, HandleNamedMessageDelegate>();
-        /// <summary>Stand-in only: every message sent, with its target (null = all) and bytes, for a host/test to inspect.</summary>
+        /// <summary>Stand-in only: every message sent (target null = all).</summary>
         public readonly List<(string Name, ulong? Target, byte[] Data)> Sent = new List<(string, ulong?, byte[])>();
 
         public CustomMessagingManager(NetworkManager manager) => _manager = manager;
@@ -155,13 +155,9 @@ namespace Unity.Netcode
         public virtual void OnNetworkSpawn() { }
         public virtual void OnNetworkDespawn() { }
 
-        /// <summary>
-        /// Stand-in only, what the generated RPC code does; call first in an RPC body:
-        /// <c>if (!RpcStage(() => XServerRpc(a), toServer: true)) return;</c>
-        /// Returns true when the body must run now (execute stage, which it sets back to send). In the send
-        /// stage the call goes to its receivers: on the host a ServerRpc or ClientRpc comes straight back
-        /// under the execute stage; from a client a ServerRpc reaches no server in this process.
-        /// </summary>
+        /// <summary>Stand-in only, the generated RPC code: <c>if (!RpcStage(() => XServerRpc(a), toServer: true)) return;</c>
+        /// True when the body runs now (execute stage, set back to send). On the host the call comes straight back
+        /// under the execute stage; a client's ServerRpc reaches no server in this process.</summary>
         protected bool RpcStage(Action resend, bool toServer)
         {
             if (__rpc_exec_stage == __RpcExecStage.Execute) { __rpc_exec_stage = __RpcExecStage.Send; return true; }
@@ -181,7 +177,7 @@ namespace Unity.Netcode
     public sealed partial class NetworkObject : MonoBehaviour
     {
         private static ulong _nextId = 1;
-        /// <summary>Spawned objects by id (the library keeps this in its spawn manager).</summary>
+        // The library keeps this in its spawn manager.
         public static readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
 
         public ulong NetworkObjectId { get; private set; }
