@@ -4,6 +4,7 @@ using TMPro;
 using Unity.Netcode;
 using UnityEngine;
 using UnityEngine.UI;
+using UnityEngine.InputSystem;
 
 public enum CauseOfDeath
 {
@@ -90,6 +91,16 @@ namespace GameNetcodeStuff
         }
 
         private bool IsLocal => GameNetworkManager.Instance != null && GameNetworkManager.Instance.localPlayerController == this;
+
+        // The held item's left interaction (ItemSecondaryUse, Q) for the local player.
+        private void OnEnable() { var a = InputSystem.actions?.FindAction("ItemSecondaryUse", false); if (a != null) a.performed += ItemSecondaryUse_performed; }
+        private void OnDisable() { var a = InputSystem.actions?.FindAction("ItemSecondaryUse", false); if (a != null) a.performed -= ItemSecondaryUse_performed; }
+
+        private void ItemSecondaryUse_performed(InputAction.CallbackContext context)
+        {
+            if (!context.performed || !IsLocal || isPlayerDead || !isPlayerControlled || inTerminalMenu || isTypingChat || inSpecialMenu) return;
+            if (currentlyHeldObjectServer != null && !isGrabbingObjectAnimation) currentlyHeldObjectServer.ItemInteractLeftRight(false);
+        }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Update()

@@ -195,6 +195,10 @@ public partial class Terminal : NetworkBehaviour
         ShipDecorSelection.AddRange(offer);
     }
 
+    /// <summary>The local player sits at the terminal (its interact trigger) and leaves it.</summary>
+    public void BeginUsingTerminal() { terminalInUse = true; var me = GameNetworkManager.Instance?.localPlayerController; if (me != null) me.inTerminalMenu = true; }
+    public void QuitTerminal(bool syncTerminalInUse = true) { terminalInUse = false; var me = GameNetworkManager.Instance?.localPlayerController; if (me != null) me.inTerminalMenu = false; }
+
     /// <summary>Stand-in helper: types a line into the terminal and submits it, as the player's Enter does.</summary>
     public TerminalNode Submit(string typed)
     {

@@ -4,44 +4,43 @@ using System.Reflection;
 using UnityEngine;
 using UnityEngine.InputSystem;
 
-namespace LethalCompanyInputUtils.Api
+namespace LethalCompanyInputUtils.Api;
+
+[AttributeUsage(AttributeTargets.Property)]
+public partial class InputActionAttribute : Attribute
 {
-    [AttributeUsage(AttributeTargets.Property)]
-    public partial class InputActionAttribute : Attribute
-    {
-        public string KbmPath { get; }
-        public string Name { get; set; }
-        public string GamepadPath { get; set; }
-        public string ActionId { get; set; }
-        public InputActionAttribute(string kbmPath) => KbmPath = kbmPath;
-    }
+    public string KbmPath { get; }
+    public string Name { get; set; }
+    public string GamepadPath { get; set; }
+    public string ActionId { get; set; }
+    public InputActionAttribute(string kbmPath) => KbmPath = kbmPath;
+}
 
-    /// <summary>
-    /// A mod's own actions: each public InputAction property marked [InputAction] gets an enabled action with the
-    /// attribute's default keyboard/mouse path (and gamepad path, if any) in this instance's own asset.
-    /// </summary>
-    public abstract partial class LcInputActions
-    {
-        public InputActionAsset Asset { get; }
-        public bool Enabled => Asset.enabled;
+/// <summary>
+/// A mod's own actions: each public InputAction property marked [InputAction] gets an enabled action with the
+/// attribute's default keyboard/mouse path (and gamepad path, if any) in this instance's own asset.
+/// </summary>
+public abstract partial class LcInputActions
+{
+    public InputActionAsset Asset { get; }
+    public bool Enabled => Asset.enabled;
 
-        protected LcInputActions()
+    protected LcInputActions()
+    {
+        Asset = ScriptableObject.CreateInstance<InputActionAsset>();
+        Asset.name = GetType().Name;
+        InputActionMap map = Asset.AddActionMap(GetType().Name);
+        foreach (PropertyInfo prop in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
         {
-            Asset = ScriptableObject.CreateInstance<InputActionAsset>();
-            Asset.name = GetType().Name;
-            InputActionMap map = Asset.AddActionMap(GetType().Name);
-            foreach (PropertyInfo prop in GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-            {
-                var attr = prop.GetCustomAttribute<InputActionAttribute>();
-                if (attr == null || prop.PropertyType != typeof(InputAction) || !prop.CanWrite) continue;
-                InputAction action = map.AddAction(attr.Name ?? prop.Name, InputActionType.Button, attr.KbmPath);
-                if (!string.IsNullOrEmpty(attr.GamepadPath)) action.AddBinding(attr.GamepadPath);
-                prop.SetValue(this, action);
-            }
-            Asset.Enable();
+            var attr = prop.GetCustomAttribute<InputActionAttribute>();
+            if (attr == null || prop.PropertyType != typeof(InputAction) || !prop.CanWrite) continue;
+            InputAction action = map.AddAction(attr.Name ?? prop.Name, InputActionType.Button, attr.KbmPath);
+            if (!string.IsNullOrEmpty(attr.GamepadPath)) action.AddBinding(attr.GamepadPath);
+            prop.SetValue(this, action);
         }
-
-        public void Enable() => Asset.Enable();
-        public void Disable() => Asset.Disable();
+        Asset.Enable();
     }
+
+    public void Enable() => Asset.Enable();
+    public void Disable() => Asset.Disable();
 }

@@ -80,11 +80,9 @@ namespace Unity.Netcode
         public FastBufferReader(FastBufferWriter writer, Allocator copyAllocator, int length = -1, int offset = 0)
             : this(writer.ToArray(), copyAllocator, length, offset) { }
 
-        public bool TryBeginRead(int bytes) => bytes >= 0 && Position + bytes <= Length;
-
         private ReadOnlySpan<byte> Take(int bytes)
         {
-            if (!TryBeginRead(bytes)) throw new OverflowException("Reading past the end of the buffer");
+            if (bytes < 0 || Position + bytes > Length) throw new OverflowException("Reading past the end of the buffer");
             var span = new ReadOnlySpan<byte>(_buffer, Position, bytes);
             Position += bytes;
             return span;

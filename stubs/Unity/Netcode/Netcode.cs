@@ -3,246 +3,245 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-namespace Unity.Netcode
+namespace Unity.Netcode;
+
+public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
+
+[AttributeUsage(AttributeTargets.Method)]
+public partial class RpcAttribute : Attribute { public bool RequireOwnership = true; }
+public partial class ServerRpcAttribute : RpcAttribute { }
+public partial class ClientRpcAttribute : RpcAttribute { }
+
+/// <summary>The session: one process is the host (client id 0) or one client (id 1).</summary>
+public partial class NetworkManager : MonoBehaviour
 {
-    public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
+    public const ulong ServerClientId = 0;
+    public static NetworkManager Singleton { get; private set; }
 
-    [AttributeUsage(AttributeTargets.Method)]
-    public partial class RpcAttribute : Attribute { public bool RequireOwnership = true; }
-    public partial class ServerRpcAttribute : RpcAttribute { }
-    public partial class ClientRpcAttribute : RpcAttribute { }
+    public bool IsHost { get; private set; }
+    public bool IsServer { get; private set; }
+    public bool IsClient { get; private set; }
+    public bool IsListening { get; private set; }
+    public ulong LocalClientId { get; private set; }
+    private readonly List<ulong> _clients = new List<ulong>();
+    public IReadOnlyList<ulong> ConnectedClientsIds => _clients;
+    public CustomMessagingManager CustomMessagingManager { get; private set; }
 
-    /// <summary>The session: one process is the host (client id 0) or one client (id 1).</summary>
-    public partial class NetworkManager : MonoBehaviour
+    public event Action OnServerStarted;
+    public event Action OnClientStarted;
+    public event Action<bool> OnServerStopped;
+    public event Action<bool> OnClientStopped;
+    public event Action<ulong> OnClientConnectedCallback;
+
+    private void Awake()
     {
-        public const ulong ServerClientId = 0;
-        public static NetworkManager Singleton { get; private set; }
-
-        public bool IsHost { get; private set; }
-        public bool IsServer { get; private set; }
-        public bool IsClient { get; private set; }
-        public bool IsListening { get; private set; }
-        public ulong LocalClientId { get; private set; }
-        private readonly List<ulong> _clients = new List<ulong>();
-        public IReadOnlyList<ulong> ConnectedClientsIds => _clients;
-        public CustomMessagingManager CustomMessagingManager { get; private set; }
-
-        public event Action OnServerStarted;
-        public event Action OnClientStarted;
-        public event Action<bool> OnServerStopped;
-        public event Action<bool> OnClientStopped;
-        public event Action<ulong> OnClientConnectedCallback;
-
-        private void Awake()
-        {
-            Singleton = this;
-            CustomMessagingManager ??= new CustomMessagingManager(this);
-        }
-
-        private void OnDestroy()
-        {
-            if (IsListening) Shutdown();
-            if (Singleton == this) Singleton = null;
-        }
-
-        public bool StartHost()
-        {
-            if (IsListening) return false;
-            Awake();
-            IsHost = IsServer = IsClient = IsListening = true;
-            LocalClientId = ServerClientId;
-            _clients.Clear();
-            _clients.Add(ServerClientId);
-            OnServerStarted?.Invoke();
-            OnClientStarted?.Invoke();
-            OnClientConnectedCallback?.Invoke(ServerClientId);
-            return true;
-        }
-
-        public bool StartClient()
-        {
-            if (IsListening) return false;
-            Awake();
-            IsClient = IsListening = true;
-            IsHost = IsServer = false;
-            LocalClientId = 1;
-            _clients.Clear();
-            OnClientStarted?.Invoke();
-            OnClientConnectedCallback?.Invoke(LocalClientId);
-            return true;
-        }
-
-        /// <summary>Stand-in only: a remote client joins the host (raises OnClientConnectedCallback).</summary>
-        public void ConnectClient(ulong clientId)
-        {
-            if (!IsServer || _clients.Contains(clientId)) return;
-            _clients.Add(clientId);
-            OnClientConnectedCallback?.Invoke(clientId);
-        }
-
-        public void Shutdown(bool discardMessageQueue = false)
-        {
-            if (!IsListening) return;
-            bool wasHost = IsHost, wasServer = IsServer, wasClient = IsClient;
-            IsHost = IsServer = IsClient = IsListening = false;
-            _clients.Clear();
-            CustomMessagingManager?.Clear();
-            if (wasServer) OnServerStopped?.Invoke(wasHost);
-            if (wasClient) OnClientStopped?.Invoke(wasHost);
-        }
+        Singleton = this;
+        CustomMessagingManager ??= new CustomMessagingManager(this);
     }
 
-    /// <summary>Named messages: what reaches this process is handed to its own handlers at once.</summary>
-    public partial class CustomMessagingManager
+    private void OnDestroy()
     {
-        public delegate void HandleNamedMessageDelegate(ulong senderClientId, FastBufferReader messagePayload);
-
-        private readonly NetworkManager _manager;
-        private readonly Dictionary<string, HandleNamedMessageDelegate> _handlers = new Dictionary<string, HandleNamedMessageDelegate>();
-        /// <summary>Stand-in only: every message sent (target null = all).</summary>
-        public readonly List<(string Name, ulong? Target, byte[] Data)> Sent = new List<(string, ulong?, byte[])>();
-
-        public CustomMessagingManager(NetworkManager manager) => _manager = manager;
-
-        internal void Clear() => _handlers.Clear();
-
-        public void RegisterNamedMessageHandler(string name, HandleNamedMessageDelegate callback) => _handlers[name] = callback;
-        public void UnregisterNamedMessageHandler(string name) => _handlers.Remove(name);
-
-        public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream,
-            NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
-        {
-            byte[] data = messageStream.ToArray();
-            Sent.Add((messageName, clientId, data));
-            // Only the peer living in this process can receive it.
-            if (_manager.IsListening && clientId == _manager.LocalClientId) Receive(messageName, _manager.LocalClientId, data);
-        }
-
-        public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream,
-            NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
-        {
-            if (!_manager.IsServer) throw new InvalidOperationException("Clients may only send named messages to the server");
-            byte[] data = messageStream.ToArray();
-            Sent.Add((messageName, null, data));
-            // The host is one of the clients, so it gets its own broadcast.
-            if (_manager.IsClient) Receive(messageName, _manager.LocalClientId, data);
-        }
-
-        /// <summary>Stand-in only (also used for loop-back): a message arriving from a peer.</summary>
-        public void Receive(string messageName, ulong senderClientId, byte[] data)
-        {
-            if (_handlers.TryGetValue(messageName, out var handler))
-                using (var reader = new FastBufferReader(data, Unity.Collections.Allocator.Temp)) handler(senderClientId, reader);
-        }
+        if (IsListening) Shutdown();
+        if (Singleton == this) Singleton = null;
     }
 
-    public abstract partial class NetworkBehaviour : MonoBehaviour
+    public bool StartHost()
     {
-        // Same values as the stage enum the RPC code of the real library uses.
-        public enum __RpcExecStage { Send = 0, Execute = 1 }
-        public __RpcExecStage __rpc_exec_stage;
-
-        public NetworkManager NetworkManager => NetworkManager.Singleton;
-        public NetworkObject NetworkObject => GetComponentInParent<NetworkObject>();
-        public bool IsHost => NetworkManager.Singleton != null && NetworkManager.Singleton.IsHost;
-        public bool IsServer => NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer;
-        public bool IsClient => NetworkManager.Singleton != null && NetworkManager.Singleton.IsClient;
-        public ulong OwnerClientId { get { var o = NetworkObject; return o != null ? o.OwnerClientId : NetworkManager.ServerClientId; } }
-        public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.IsListening && NetworkManager.Singleton.LocalClientId == OwnerClientId;
-        public bool IsSpawned { get { var o = NetworkObject; return o != null && o.IsSpawned; } }
-        public ulong NetworkObjectId { get { var o = NetworkObject; return o != null ? o.NetworkObjectId : 0; } }
-
-        public virtual void OnNetworkSpawn() { }
-        public virtual void OnNetworkDespawn() { }
-
-        /// <summary>Stand-in only, the generated RPC code: <c>if (!RpcStage(() => XServerRpc(a), toServer: true)) return;</c>
-        /// True when the body runs now (execute stage, set back to send). On the host the call comes straight back
-        /// under the execute stage; a client's ServerRpc reaches no server in this process.</summary>
-        protected bool RpcStage(Action resend, bool toServer)
-        {
-            if (__rpc_exec_stage == __RpcExecStage.Execute) { __rpc_exec_stage = __RpcExecStage.Send; return true; }
-            if (IsServer) ReceiveRpc(resend);
-            return false;
-        }
-
-        /// <summary>Stand-in only: runs an RPC call as its receiver does (execute stage), e.g. a ClientRpc from the host on a client.</summary>
-        public void ReceiveRpc(Action call)
-        {
-            __rpc_exec_stage = __RpcExecStage.Execute;
-            try { call(); }
-            finally { __rpc_exec_stage = __RpcExecStage.Send; }
-        }
+        if (IsListening) return false;
+        Awake();
+        IsHost = IsServer = IsClient = IsListening = true;
+        LocalClientId = ServerClientId;
+        _clients.Clear();
+        _clients.Add(ServerClientId);
+        OnServerStarted?.Invoke();
+        OnClientStarted?.Invoke();
+        OnClientConnectedCallback?.Invoke(ServerClientId);
+        return true;
     }
 
-    public sealed partial class NetworkObject : MonoBehaviour
+    public bool StartClient()
     {
-        private static ulong _nextId = 1;
-        // The library keeps this in its spawn manager.
-        public static readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
-
-        public ulong NetworkObjectId { get; private set; }
-        public ulong OwnerClientId { get; private set; }
-        public bool IsSpawned { get; private set; }
-        public bool AutoObjectParentSync = true;
-        public bool DontDestroyWithOwner;
-        public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.LocalClientId == OwnerClientId;
-
-        public void Spawn(bool destroyWithScene = false) => SpawnWithOwnership(NetworkManager.ServerClientId, destroyWithScene);
-
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
-        {
-            if (IsSpawned) throw new InvalidOperationException("Object is already spawned");
-            NetworkObjectId = _nextId++;
-            OwnerClientId = clientId;
-            IsSpawned = true;
-            SpawnedObjects[NetworkObjectId] = this;
-            foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkSpawn();
-        }
-
-        public void ChangeOwnership(ulong newOwnerClientId) => OwnerClientId = newOwnerClientId;
-
-        public void Despawn(bool destroy = true)
-        {
-            if (!IsSpawned) return;
-            Unregister();
-            foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkDespawn();
-            if (destroy) Destroy(gameObject);
-        }
-
-        private void Unregister()
-        {
-            IsSpawned = false;
-            SpawnedObjects.Remove(NetworkObjectId);
-        }
-
-        private void OnDestroy() { if (IsSpawned) Unregister(); }
+        if (IsListening) return false;
+        Awake();
+        IsClient = IsListening = true;
+        IsHost = IsServer = false;
+        LocalClientId = 1;
+        _clients.Clear();
+        OnClientStarted?.Invoke();
+        OnClientConnectedCallback?.Invoke(LocalClientId);
+        return true;
     }
 
-    public partial struct NetworkObjectReference
+    /// <summary>Stand-in only: a remote client joins the host (raises OnClientConnectedCallback).</summary>
+    public void ConnectClient(ulong clientId)
     {
-        public ulong NetworkObjectId { get; set; }
-
-        public NetworkObjectReference(NetworkObject networkObject)
-        {
-            if (networkObject == null) throw new ArgumentNullException(nameof(networkObject));
-            if (!networkObject.IsSpawned) throw new ArgumentException("NetworkObjectReference can only be created from spawned NetworkObjects.");
-            NetworkObjectId = networkObject.NetworkObjectId;
-        }
-
-        public NetworkObjectReference(GameObject gameObject)
-            : this(gameObject == null ? throw new ArgumentNullException(nameof(gameObject)) : gameObject.GetComponent<NetworkObject>()) { }
-
-        public bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null)
-        {
-            NetworkObject.SpawnedObjects.TryGetValue(NetworkObjectId, out networkObject);
-            if (networkObject == null) networkObject = null; // destroyed objects count as missing
-            return networkObject != null;
-        }
-
-        public static implicit operator NetworkObjectReference(NetworkObject networkObject) => new NetworkObjectReference(networkObject);
-        public static implicit operator NetworkObjectReference(GameObject gameObject) => new NetworkObjectReference(gameObject);
-        public static implicit operator NetworkObject(NetworkObjectReference reference)
-            => reference.TryGet(out var o) ? o : throw new InvalidOperationException("NetworkObject not found: " + reference.NetworkObjectId);
-        public static implicit operator GameObject(NetworkObjectReference reference) => ((NetworkObject)reference).gameObject;
+        if (!IsServer || _clients.Contains(clientId)) return;
+        _clients.Add(clientId);
+        OnClientConnectedCallback?.Invoke(clientId);
     }
+
+    public void Shutdown(bool discardMessageQueue = false)
+    {
+        if (!IsListening) return;
+        bool wasHost = IsHost, wasServer = IsServer, wasClient = IsClient;
+        IsHost = IsServer = IsClient = IsListening = false;
+        _clients.Clear();
+        CustomMessagingManager?.Clear();
+        if (wasServer) OnServerStopped?.Invoke(wasHost);
+        if (wasClient) OnClientStopped?.Invoke(wasHost);
+    }
+}
+
+/// <summary>Named messages: what reaches this process is handed to its own handlers at once.</summary>
+public partial class CustomMessagingManager
+{
+    public delegate void HandleNamedMessageDelegate(ulong senderClientId, FastBufferReader messagePayload);
+
+    private readonly NetworkManager _manager;
+    private readonly Dictionary<string, HandleNamedMessageDelegate> _handlers = new Dictionary<string, HandleNamedMessageDelegate>();
+    /// <summary>Stand-in only: every message sent (target null = all).</summary>
+    public readonly List<(string Name, ulong? Target, byte[] Data)> Sent = new List<(string, ulong?, byte[])>();
+
+    public CustomMessagingManager(NetworkManager manager) => _manager = manager;
+
+    internal void Clear() => _handlers.Clear();
+
+    public void RegisterNamedMessageHandler(string name, HandleNamedMessageDelegate callback) => _handlers[name] = callback;
+    public void UnregisterNamedMessageHandler(string name) => _handlers.Remove(name);
+
+    public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream,
+        NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
+    {
+        byte[] data = messageStream.ToArray();
+        Sent.Add((messageName, clientId, data));
+        // Only the peer living in this process can receive it.
+        if (_manager.IsListening && clientId == _manager.LocalClientId) Receive(messageName, _manager.LocalClientId, data);
+    }
+
+    public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream,
+        NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
+    {
+        if (!_manager.IsServer) throw new InvalidOperationException("Clients may only send named messages to the server");
+        byte[] data = messageStream.ToArray();
+        Sent.Add((messageName, null, data));
+        // The host is one of the clients, so it gets its own broadcast.
+        if (_manager.IsClient) Receive(messageName, _manager.LocalClientId, data);
+    }
+
+    /// <summary>Stand-in only (also used for loop-back): a message arriving from a peer.</summary>
+    public void Receive(string messageName, ulong senderClientId, byte[] data)
+    {
+        if (_handlers.TryGetValue(messageName, out var handler))
+            using (var reader = new FastBufferReader(data, Unity.Collections.Allocator.Temp)) handler(senderClientId, reader);
+    }
+}
+
+public abstract partial class NetworkBehaviour : MonoBehaviour
+{
+    // Same values as the stage enum the RPC code of the real library uses.
+    public enum __RpcExecStage { Send = 0, Execute = 1 }
+    public __RpcExecStage __rpc_exec_stage;
+
+    public NetworkManager NetworkManager => NetworkManager.Singleton;
+    public NetworkObject NetworkObject => GetComponentInParent<NetworkObject>();
+    public bool IsHost => NetworkManager.Singleton != null && NetworkManager.Singleton.IsHost;
+    public bool IsServer => NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer;
+    public bool IsClient => NetworkManager.Singleton != null && NetworkManager.Singleton.IsClient;
+    public ulong OwnerClientId { get { var o = NetworkObject; return o != null ? o.OwnerClientId : NetworkManager.ServerClientId; } }
+    public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.IsListening && NetworkManager.Singleton.LocalClientId == OwnerClientId;
+    public bool IsSpawned { get { var o = NetworkObject; return o != null && o.IsSpawned; } }
+    public ulong NetworkObjectId { get { var o = NetworkObject; return o != null ? o.NetworkObjectId : 0; } }
+
+    public virtual void OnNetworkSpawn() { }
+    public virtual void OnNetworkDespawn() { }
+
+    /// <summary>Stand-in only, the generated RPC code: <c>if (!RpcStage(() => XServerRpc(a), toServer: true)) return;</c>
+    /// True when the body runs now (execute stage, set back to send). On the host the call comes straight back
+    /// under the execute stage; a client's ServerRpc reaches no server in this process.</summary>
+    protected bool RpcStage(Action resend, bool toServer)
+    {
+        if (__rpc_exec_stage == __RpcExecStage.Execute) { __rpc_exec_stage = __RpcExecStage.Send; return true; }
+        if (IsServer) ReceiveRpc(resend);
+        return false;
+    }
+
+    /// <summary>Stand-in only: runs an RPC call as its receiver does (execute stage), e.g. a ClientRpc from the host on a client.</summary>
+    public void ReceiveRpc(Action call)
+    {
+        __rpc_exec_stage = __RpcExecStage.Execute;
+        try { call(); }
+        finally { __rpc_exec_stage = __RpcExecStage.Send; }
+    }
+}
+
+public sealed partial class NetworkObject : MonoBehaviour
+{
+    private static ulong _nextId = 1;
+    // The library keeps this in its spawn manager.
+    public static readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
+
+    public ulong NetworkObjectId { get; private set; }
+    public ulong OwnerClientId { get; private set; }
+    public bool IsSpawned { get; private set; }
+    public bool AutoObjectParentSync = true;
+    public bool DontDestroyWithOwner;
+    public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.LocalClientId == OwnerClientId;
+
+    public void Spawn(bool destroyWithScene = false) => SpawnWithOwnership(NetworkManager.ServerClientId, destroyWithScene);
+
+    public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
+    {
+        if (IsSpawned) throw new InvalidOperationException("Object is already spawned");
+        NetworkObjectId = _nextId++;
+        OwnerClientId = clientId;
+        IsSpawned = true;
+        SpawnedObjects[NetworkObjectId] = this;
+        foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkSpawn();
+    }
+
+    public void ChangeOwnership(ulong newOwnerClientId) => OwnerClientId = newOwnerClientId;
+
+    public void Despawn(bool destroy = true)
+    {
+        if (!IsSpawned) return;
+        Unregister();
+        foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkDespawn();
+        if (destroy) Destroy(gameObject);
+    }
+
+    private void Unregister()
+    {
+        IsSpawned = false;
+        SpawnedObjects.Remove(NetworkObjectId);
+    }
+
+    private void OnDestroy() { if (IsSpawned) Unregister(); }
+}
+
+public partial struct NetworkObjectReference
+{
+    public ulong NetworkObjectId { get; set; }
+
+    public NetworkObjectReference(NetworkObject networkObject)
+    {
+        if (networkObject == null) throw new ArgumentNullException(nameof(networkObject));
+        if (!networkObject.IsSpawned) throw new ArgumentException("NetworkObjectReference can only be created from spawned NetworkObjects.");
+        NetworkObjectId = networkObject.NetworkObjectId;
+    }
+
+    public NetworkObjectReference(GameObject gameObject)
+        : this(gameObject == null ? throw new ArgumentNullException(nameof(gameObject)) : gameObject.GetComponent<NetworkObject>()) { }
+
+    public bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null)
+    {
+        NetworkObject.SpawnedObjects.TryGetValue(NetworkObjectId, out networkObject);
+        if (networkObject == null) networkObject = null; // destroyed objects count as missing
+        return networkObject != null;
+    }
+
+    public static implicit operator NetworkObjectReference(NetworkObject networkObject) => new NetworkObjectReference(networkObject);
+    public static implicit operator NetworkObjectReference(GameObject gameObject) => new NetworkObjectReference(gameObject);
+    public static implicit operator NetworkObject(NetworkObjectReference reference)
+        => reference.TryGet(out var o) ? o : throw new InvalidOperationException("NetworkObject not found: " + reference.NetworkObjectId);
+    public static implicit operator GameObject(NetworkObjectReference reference) => ((NetworkObject)reference).gameObject;
 }
