@@ -58,14 +58,15 @@ namespace UnityEngine
 
         /// <summary>Destroys every game object, DontDestroyOnLoad ones included, except those flagged DontSave
         /// (runtime prefabs and their holders, which belong to no scene); clears coroutines and timed destroys,
-        /// and sets Time back to 0. With destroyAll, DontSave objects are destroyed too.</summary>
+        /// and keeps Time running, as Unity's clock does across scene loads. With destroyAll, DontSave objects
+        /// are destroyed too.</summary>
         public static void Reset(bool destroyAll = false)
         {
             const HideFlags keep = HideFlags.DontSaveInBuild | HideFlags.DontSaveInEditor;
             foreach (var go in GameObject.All.ToArray())
                 if (!go.destroyed && go.transform.parentT == null && (destroyAll || (go.hideFlags & keep) == 0)) go.DestroyTree();
             Routines.Clear(); Pending.Clear();
-            Time.time = Time.deltaTime = Time.unscaledTime = Time.realtimeSinceStartup = 0; Time.frameCount = 0;
+            Time.deltaTime = 0;
             SceneManagement.SceneManager.ResetScenes();
         }
 

@@ -78,9 +78,6 @@ public class HealingShipJobsTests
         TestGame.New();
         Plugin.Cfg.ShipRechargeEnabled.Value = true;
         Plugin.Cfg.ShipRechargeSecondsToFull.Value = 10f;
-        // The game's clock never goes back, and the plug-in keeps its last once-a-second floor scan time
-        // across games: start this game's clock past any earlier game's.
-        EngineLoop.Frame(10000f);
         var me = Me;
         var flashlight = Item.Tool("Flashlight", 1, requiresBattery: true);
         var loose = GrabbableObject.Make<PhysicsProp>(flashlight);
