@@ -52,13 +52,11 @@ public sealed class MonsterEntry
     public string ItemNameIn(Language language) => language == Language.English
         ? DisplayName + " remains"
         : "Restos de " + (Tier == MonsterTier.Other ? PortugueseName.ToLowerInvariant() : PortugueseName);
-
-    public override string ToString() => Key;
 }
 
 public static class MonsterCatalog
 {
-    public const string OtherKey = "Other";
+    private const string OtherKey = "Other";
 
     /// <summary>
     /// Item ids are 41000 + index (RemainsItems), so new monsters go at the end of their block
@@ -96,7 +94,7 @@ public static class MonsterCatalog
 
     private static readonly Dictionary<string, MonsterEntry> ByKey = BuildIndex();
 
-    public static MonsterEntry Other => ByKey[OtherKey];
+    private static MonsterEntry Other => ByKey[OtherKey];
 
     /// <summary>
     /// Class names come most derived first, so a mod's subclass of a base-game enemy gets that

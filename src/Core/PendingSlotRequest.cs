@@ -11,7 +11,7 @@ public sealed class PendingSlotRequest
 
     // A press waits at most the interval plus a little grace; older than that it was meant for a
     // moment already gone.
-    public static float MaxAgeFor(float cooldown) => (cooldown > 0f ? cooldown : 0f) + Grace;
+    public static float MaxAgeFor(float cooldown) => cooldown + Grace;
 
     // A newer press replaces the kept one.
     public void Set(int slot, float time)

@@ -17,8 +17,8 @@ public sealed class RegenTracker
 
     public RegenTracker(float delaySeconds, float secondsPerPoint, int maxHealth, int floor)
     {
-        _delay = Math.Max(0f, delaySeconds);
-        _secondsPerPoint = Math.Max(0.001f, secondsPerPoint);
+        _delay = delaySeconds;
+        _secondsPerPoint = secondsPerPoint;
         _max = maxHealth;
         _floor = floor;
     }

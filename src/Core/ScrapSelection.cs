@@ -25,8 +25,6 @@ public static class ScrapSelection
     public static IReadOnlyList<int> UnloadOrder(SlotItemKind[] kinds, int savedSlot)
     {
         var order = new List<int>();
-        if (kinds == null || kinds.Length == 0)
-            return order;
         int start = savedSlot >= 0 && savedSlot < kinds.Length ? savedSlot : 0;
         for (int i = 0; i < kinds.Length; i++)
         {

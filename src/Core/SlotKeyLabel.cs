@@ -3,7 +3,7 @@ namespace ZalleZa.Core;
 // The key label over a slot, in the style of the game's "[TAB]" over the utility slot.
 public static class SlotKeyLabel
 {
-    public const int HotkeySlots = 4;
+    private const int HotkeySlots = 4;
 
     // display is the bound key's display string: null or blank when unknown (the slot's own number
     // shows), "-" when the key is unbound.

@@ -7,12 +7,12 @@ namespace ZalleZa.Core;
 // past MaxRows the rest are summed up in a last line worded in the tip's language.
 public static class TipBody
 {
-    public const int MaxRows = 5;
+    private const int MaxRows = 5;
 
     public static string Join(IReadOnlyList<string> rows, Language language)
     {
         // No rows give an empty body, which callers take as "show no tip".
-        if (rows == null || rows.Count == 0)
+        if (rows.Count == 0)
             return "";
         int shown = rows.Count <= MaxRows ? rows.Count : MaxRows - 1;
         var sb = new StringBuilder();

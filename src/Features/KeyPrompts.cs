@@ -66,7 +66,7 @@ internal static class KeyPrompts
     {
         try
         {
-            if (Active()) RewriteTipLines(__instance, from: toolTipNumber, to: toolTipNumber + 1);
+            if (Active()) RewriteTipLines(__instance, from: toolTipNumber, to: toolTipNumber + 2);
         }
         catch (Exception e)
         {
@@ -121,8 +121,7 @@ internal static class KeyPrompts
         if (lines == null) return;
 
         var keys = LoadKeys().ItemTips;
-        // Clamped at both ends, so toolTipNumber + 1 past the last line, or a negative start, is
-        // safe.
+        // Clamped at both ends, so a line after the last one, or a negative start, is safe.
         for (int i = Math.Max(0, from); i < Math.Min(to, lines.Length); i++)
         {
             var line = lines[i];

@@ -22,23 +22,17 @@ namespace BepInEx
         public Version Version { get; }
     }
 
+    // The stand-in loader starts only the plug-ins it is given, so the dependencies are not read.
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public partial class BepInDependency : Attribute
     {
         [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency)
-        { this.DependencyGUID = DependencyGUID; this.Flags = Flags; }
-        public string DependencyGUID { get; }
-        public DependencyFlags Flags { get; }
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
     }
 
     public partial class PluginInfo
     {
         public BepInPlugin Metadata { get; set; }
-        public IEnumerable<BepInDependency> Dependencies { get; set; } = Array.Empty<BepInDependency>();
-        public BaseUnityPlugin Instance { get; set; }
-        public string Location { get; set; } = "";
-        public override string ToString() => $"{Metadata?.Name} {Metadata?.Version}";
     }
 
     public static partial class Paths
@@ -53,7 +47,6 @@ namespace BepInEx
         private ConfigFile _config;
         public BepInPlugin Metadata => GetType().GetCustomAttribute<BepInPlugin>()
             ?? throw new InvalidOperationException($"{GetType()} has no [BepInPlugin]");
-        public PluginInfo Info => Bootstrap.Chainloader.PluginInfos.TryGetValue(Metadata.GUID, out var i) ? i : null;
         public ManualLogSource Logger => _logger ??= new ManualLogSource(Metadata.Name);
         public ConfigFile Config => _config ??= new ConfigFile(Path.Combine(Paths.ConfigPath, Metadata.GUID + ".cfg"), false, Metadata);
     }
@@ -65,21 +58,19 @@ namespace BepInEx.Bootstrap
     {
         /// GUID -> plug-in; tests may add other GUIDs before Start and Clear() it for a new run.
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
-        public static GameObject ManagerObject { get; private set; }
 
         /// Stand-in only: loads the given plug-in types the way BepInEx does, each Awake runs inside AddComponent.
         public static void Start(string configFolder, params Type[] pluginTypes)
         {
             Paths.ConfigPath = configFolder;
             Directory.CreateDirectory(configFolder);
-            ManagerObject = new GameObject("BepInEx_Manager");
+            var manager = new GameObject("BepInEx_Manager");
             foreach (Type type in pluginTypes)
             {
                 BepInPlugin meta = type.GetCustomAttribute<BepInPlugin>()
                     ?? throw new ArgumentException($"{type} has no [BepInPlugin]");
-                var info = new PluginInfo { Metadata = meta, Dependencies = type.GetCustomAttributes<BepInDependency>(), Location = type.Assembly.Location };
-                PluginInfos[meta.GUID] = info;
-                info.Instance = (BaseUnityPlugin)ManagerObject.AddComponent(type);
+                PluginInfos[meta.GUID] = new PluginInfo { Metadata = meta };
+                manager.AddComponent(type);
             }
         }
     }

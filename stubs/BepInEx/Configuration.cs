@@ -22,26 +22,22 @@ namespace BepInEx.Configuration
 
     public partial class ConfigDescription
     {
-        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
-        { Description = description ?? ""; AcceptableValues = acceptableValues; Tags = tags ?? Array.Empty<object>(); }
+        public ConfigDescription(string description, AcceptableValueBase acceptableValues = null)
+        { Description = description ?? ""; AcceptableValues = acceptableValues; }
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
         public static ConfigDescription Empty { get; } = new ConfigDescription("");
     }
 
     public abstract partial class AcceptableValueBase
     {
-        protected AcceptableValueBase(Type valueType) => ValueType = valueType;
-        public Type ValueType { get; }
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
     public partial class AcceptableValueRange<T> : AcceptableValueBase where T : IComparable
     {
-        public AcceptableValueRange(T minValue, T maxValue) : base(typeof(T))
+        public AcceptableValueRange(T minValue, T maxValue)
         {
             if (maxValue.CompareTo(minValue) < 0) throw new ArgumentException("maxValue must be >= minValue");
             MinValue = minValue; MaxValue = maxValue;
@@ -50,7 +46,6 @@ namespace BepInEx.Configuration
         public T MaxValue { get; }
         public override object Clamp(object value) =>
             MinValue.CompareTo(value) > 0 ? MinValue : MaxValue.CompareTo(value) < 0 ? MaxValue : value;
-        public override bool IsValid(object value) => MinValue.CompareTo(value) <= 0 && MaxValue.CompareTo(value) >= 0;
         public override string ToDescriptionString() =>
             $"# Acceptable value range: From {TomlTypeConverter.ToText(MinValue)} to {TomlTypeConverter.ToText(MaxValue)}";
     }
@@ -104,12 +99,6 @@ namespace BepInEx.Configuration
         protected T ClampValue<T>(T value) =>
             Description.AcceptableValues != null ? (T)Description.AcceptableValues.Clamp(value) : value;
 
-        protected void OnSettingChanged(object sender)
-        {
-            ConfigFile.RaiseSettingChanged(this);
-            if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
-        }
-
         public void WriteDescription(TextWriter writer)
         {
             foreach (string line in Description.Description.Split('\n').Where(l => l.Trim().Length > 0))
@@ -141,16 +130,10 @@ namespace BepInEx.Configuration
                 if (EqualityComparer<T>.Default.Equals(_value, value)) return;
                 _value = value;
                 SettingChanged?.Invoke(this, EventArgs.Empty);
-                OnSettingChanged(this);
+                if (ConfigFile.SaveOnConfigSet) ConfigFile.Save();
             }
         }
         public override object BoxedValue { get => Value; set => Value = (T)value; }
-    }
-
-    public sealed partial class SettingChangedEventArgs : EventArgs
-    {
-        public SettingChangedEventArgs(ConfigEntryBase changedSetting) => ChangedSetting = changedSetting;
-        public ConfigEntryBase ChangedSetting { get; }
     }
 
     public partial class ConfigFile
@@ -172,14 +155,7 @@ namespace BepInEx.Configuration
 
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
-        public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public IReadOnlyDictionary<ConfigDefinition, string> OrphanedEntries => _orphans.ToDictionary(p => p.Key, p => p.Value.text);
-        public ICollection<ConfigDefinition> Keys => _entries.Keys;
-        public int Count => _entries.Count;
-        public bool ContainsKey(ConfigDefinition key) => _entries.ContainsKey(key);
-        public ConfigEntryBase this[ConfigDefinition key] => _entries[key];
         public ConfigEntryBase this[string section, string key] => _entries[new ConfigDefinition(section, key)];
-        internal void RaiseSettingChanged(ConfigEntryBase entry) => SettingChanged?.Invoke(this, new SettingChangedEventArgs(entry));
 
         /// Reads the file: bound keys take its values, the others are kept as orphans for a later Bind.
         public void Reload()
@@ -241,16 +217,6 @@ namespace BepInEx.Configuration
             }
             if (SaveOnConfigSet) Save();
             return entry;
-        }
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
-            => Bind(new ConfigDefinition(section, key), defaultValue, configDescription);
-        public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
-            => Bind(new ConfigDefinition(section, key), defaultValue, new ConfigDescription(description));
-
-        public bool TryGetEntry<T>(ConfigDefinition key, out ConfigEntry<T> entry)
-        {
-            entry = _entries.TryGetValue(key, out var e) ? e as ConfigEntry<T> : null;
-            return entry != null;
         }
 
         /// Drops the key (bound or orphaned) from what Save writes.

@@ -21,9 +21,7 @@ public partial class DepositItemsDesk : NetworkBehaviour
     public Collider triggerCollider;
     public NetworkObject deskObjectsContainer;
     public List<GrabbableObject> itemsOnCounter = new List<GrabbableObject>();
-    public bool inGrabbingObjectsAnimation, inSellingItemsAnimation;
-    /// <summary>Credits the last sale paid.</summary>
-    public int lastSaleCredits;
+    public bool inGrabbingObjectsAnimation;
 
     private void Awake()
     {
@@ -68,7 +66,6 @@ public partial class DepositItemsDesk : NetworkBehaviour
     public void SellItemsOnServer()
     {
         if (NetworkManager.Singleton != null && !NetworkManager.Singleton.IsServer) return;
-        inSellingItemsAnimation = true;
         int value = 0, count = 0;
         foreach (GrabbableObject item in itemsOnCounter)
         {
@@ -82,14 +79,12 @@ public partial class DepositItemsDesk : NetworkBehaviour
         foreach (GrabbableObject item in itemsOnCounter)
             if (item != null && item.itemProperties != null && item.itemProperties.isScrap) Object.Destroy(item.gameObject);
         itemsOnCounter.Clear();
-        inSellingItemsAnimation = false;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void SellItemsClientRpc(int itemProfit, int newGroupCredits, int itemsSold)
     {
         if (!RpcStage(() => SellItemsClientRpc(itemProfit, newGroupCredits, itemsSold), toServer: false)) return;
-        lastSaleCredits = itemProfit;
         Terminal terminal = Object.FindObjectOfType<Terminal>();
         if (terminal != null) terminal.groupCredits = newGroupCredits;
     }

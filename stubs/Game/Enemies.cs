@@ -1,5 +1,4 @@
 // Stand-in for the game's enemies (Lethal Company): EnemyType, EnemyAI and its killable subclasses, HoarderBugItem, RedLocustBees; only what the plug-in calls.
-using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using GameNetcodeStuff;
@@ -9,24 +8,15 @@ using UnityEngine;
 public partial class EnemyType : ScriptableObject
 {
     public string enemyName = "";
-    public bool canDie = true, destroyOnDeath, canBeDestroyed = true, isOutsideEnemy, isDaytimeEnemy, canBeStunned = true;
-    public GameObject enemyPrefab;
-    public float PowerLevel = 1f;
-    public int MaxCount = 1;
+    public bool canDie = true, destroyOnDeath, canBeDestroyed = true, isOutsideEnemy;
 }
 
 public partial class EnemyAI : NetworkBehaviour
 {
     public EnemyType enemyType;
-    public bool isEnemyDead, isOutside, overrideSettingEnemyMeshes, inSpecialAnimation, daytimeEnemyLeaving;
+    public bool isEnemyDead, isOutside, overrideSettingEnemyMeshes;
     public int enemyHP = 3;
-    public SkinnedMeshRenderer[] skinnedMeshRenderers = Array.Empty<SkinnedMeshRenderer>();
-    public MeshRenderer[] meshRenderers = Array.Empty<MeshRenderer>();
-    public Animator creatureAnimator;
-    public PlayerControllerB targetPlayer;
     public NetworkObject thisNetworkObject;
-    /// <summary>Seconds the dying pose takes (the corpse stays where it fell).</summary>
-    public float deathAnimationTime;
 
     // The game's names and health for its enemy classes; outside ones live above ground.
     private static readonly Dictionary<string, (string name, int hp, bool outside)> Defaults = new Dictionary<string, (string, int, bool)>
@@ -45,7 +35,6 @@ public partial class EnemyAI : NetworkBehaviour
     public virtual void Awake()
     {
         thisNetworkObject = GetComponent<NetworkObject>();
-        if (creatureAnimator == null) creatureAnimator = GetComponentInChildren<Animator>();
         Defaults.TryGetValue(GetType().Name, out var d);
         if (enemyType == null)
         {
@@ -55,7 +44,7 @@ public partial class EnemyAI : NetworkBehaviour
             enemyHP = d.hp > 0 ? d.hp : enemyHP;
         }
         isOutside = enemyType.isOutsideEnemy;
-        // The body: a skinned mesh and a collider under the enemy, as the game's prefabs have.
+        // The body: renderers and a collider under the enemy, as the game's prefabs have (the plug-in hides a corpse's).
         if (GetComponentsInChildren<Renderer>(true).Length == 0)
         {
             var body = new GameObject("MeshContainer");
@@ -66,22 +55,15 @@ public partial class EnemyAI : NetworkBehaviour
             eye.transform.SetParent(body.transform, false);
             eye.AddComponent<MeshRenderer>();
         }
-        skinnedMeshRenderers = GetComponentsInChildren<SkinnedMeshRenderer>(true);
-        meshRenderers = GetComponentsInChildren<MeshRenderer>(true);
     }
 
-    public virtual void Start() { }
-
-    /// <summary>What a weapon calls: the hit goes through the server to every client's HitEnemy.</summary>
+    /// <summary>What a weapon calls: the game's trip through the server to each client's HitEnemy runs locally here.</summary>
     public void HitEnemyOnLocalClient(int force = 1, Vector3 hitDirection = default, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
         => HitEnemy(force, playerWhoHit, playHitSFX, hitID);
 
-    /// <summary>The base part every enemy's override calls first; its own damage comes after.</summary>
+    /// <summary>The base part every enemy's override calls first, so its patches see the hit before the override's damage can kill.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public virtual void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1)
-    {
-        if (playerWhoHit != null) targetPlayer = playerWhoHit;
-    }
+    public virtual void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1) { }
 
     /// <summary>The damage step of the game's overrides: health down, and the owner kills it at 0.</summary>
     protected void TakeHit(int force)
@@ -107,39 +89,20 @@ public partial class EnemyAI : NetworkBehaviour
             else Destroy(gameObject);
             return;
         }
+        // Not destroyed: the body stays where it fell.
         enemyHP = 0;
-        // A type with a death animation plays it; the body stays where it fell.
-        if (enemyType.canDie && creatureAnimator != null) creatureAnimator.enabled = true;
-        deathAnimationTime = 0f;
-    }
-
-    public virtual void Update()
-    {
-        if (isEnemyDead) deathAnimationTime += Time.deltaTime;
     }
 }
 
 public partial class HoarderBugItem
 {
     public GrabbableObject itemGrabbableObject;
-    public HoarderBugItemStatus status;
-    public Vector3 itemNestPosition;
-
-    public HoarderBugItem(GrabbableObject gObject, HoarderBugItemStatus initialStatus, Vector3 nestPosition)
-    {
-        itemGrabbableObject = gObject;
-        status = initialStatus;
-        itemNestPosition = nestPosition;
-    }
 }
-
-public enum HoarderBugItemStatus { Owned, Stolen, Returned }
 
 public partial class HoarderBugAI : EnemyAI
 {
     /// <summary>Every item any hoarding bug has taken to its nest.</summary>
     public static List<HoarderBugItem> HoarderBugItems = new List<HoarderBugItem>();
-    public static List<GameObject> grabbableObjectsInMap = new List<GameObject>();
     public override void HitEnemy(int force = 1, PlayerControllerB playerWhoHit = null, bool playHitSFX = false, int hitID = -1) { base.HitEnemy(force, playerWhoHit, playHitSFX, hitID); TakeHit(force); }
 }
 

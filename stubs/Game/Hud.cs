@@ -29,10 +29,8 @@ public partial class HUDManager : NetworkBehaviour
     public TextMeshProUGUI totalValueText;
     public CanvasGroup selfRedCanvasGroup;
     public TextMeshProUGUI tipsPanelHeader, tipsPanelBody;
-    public GameObject tipsPanel;
     public TextMeshProUGUI[] controlTipLines;
     public TextMeshProUGUI chatText;
-    public bool tipsPanelWarning;
 
     /// <summary>Which node each scan element shows this scan.</summary>
     public Dictionary<RectTransform, ScanNodeProperties> scanNodes = new Dictionary<RectTransform, ScanNodeProperties>();
@@ -68,7 +66,7 @@ public partial class HUDManager : NetworkBehaviour
         itemOnlySlotIcon.enabled = false;
         RectTransform key = Ui("UtilitySlotKey", inventory);
         key.anchoredPosition = utility.anchoredPosition + new Vector2(0f, 34f);
-        utilitySlotKeyText = Text(key, "[TAB]", 14f);
+        utilitySlotKeyText = Text(key, "", 14f);
 
         weightCounter = Text(Ui("WeightCounter", canvas), "0 lb", 16f);
         RectTransform health = Ui("SelfRed", canvas);
@@ -88,7 +86,6 @@ public partial class HUDManager : NetworkBehaviour
         totalValueText = Text(Ui("TotalValue", scan), "$0", 16f);
 
         RectTransform tips = Ui("TipsPanel", canvas);
-        tipsPanel = tips.gameObject;
         tipsPanelHeader = Text(Ui("Header", tips), "", 16f);
         tipsPanelBody = Text(Ui("Body", tips), "", 14f);
         RectTransform control = Ui("ControlTips", canvas);
@@ -137,7 +134,7 @@ public partial class HUDManager : NetworkBehaviour
         if (utilitySlotKeyText == null) return;
         InputAction action = InputSystem.actions != null ? InputSystem.actions.FindAction("SwitchToUtilitySlot", false) : null;
         string key = action != null && action.bindings.Count > 0 ? action.GetBindingDisplayString(0) : "";
-        utilitySlotKeyText.text = "[" + (string.IsNullOrEmpty(key) ? "TAB" : key.ToUpperInvariant()) + "]";
+        utilitySlotKeyText.text = "[" + key.ToUpperInvariant() + "]";
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -222,10 +219,8 @@ public partial class HUDManager : NetworkBehaviour
     {
         // A saved tip shows once per key.
         if (useSave && !SeenTips.Add(prefsKey)) return;
-        tipsPanelWarning = isWarning;
         tipsPanelHeader.text = headerText;
         tipsPanelBody.text = bodyText;
-        tipsPanel.SetActive(true);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -241,6 +236,7 @@ public partial class HUDManager : NetworkBehaviour
     {
         foreach (var line in controlTipLines) line.text = "";
         int at = 0;
+        // The game writes the default drop key itself; the plug-in's patch puts the bound one.
         if (holdingItem && itemProperties != null) controlTipLines[at++].text = "Drop " + itemProperties.itemName + " : [G]";
         if (allLines == null) return;
         for (int i = 0; i < allLines.Length && at < controlTipLines.Length; i++) controlTipLines[at++].text = allLines[i];

@@ -7,7 +7,6 @@ using UnityEngine;
 
 public partial class ItemGroup : ScriptableObject
 {
-    public string itemSpawnTypeName;
 }
 
 [System.Serializable]
@@ -27,14 +26,13 @@ public partial class Item : ScriptableObject
 {
     public string itemName = "";
     public int itemId;
-    public bool isScrap, twoHanded, twoHandedAnimation, requiresBattery, isConductiveMetal;
-    public bool itemSpawnsOnGround = true, canBeGrabbedBeforeGameStart, holdButtonUse, syncUseFunction, isDefensiveWeapon;
+    public bool isScrap, twoHanded, twoHandedAnimation, requiresBattery;
+    public bool itemSpawnsOnGround = true, canBeGrabbedBeforeGameStart;
     /// <summary>1 + pounds / 105, the game's scale.</summary>
     public float weight = 1f;
-    public float batteryUsage = 60f;
     public int minValue, maxValue, creditsWorth;
     public float verticalOffset;
-    public Vector3 restingRotation, rotationOffset, positionOffset;
+    public Vector3 restingRotation;
     public string grabAnim = "";
     public Sprite itemIcon;
     public AudioClip grabSFX, dropSFX, pocketSFX, throwSFX;
@@ -84,7 +82,7 @@ public partial class Item : ScriptableObject
 public partial class ScanNodeProperties : MonoBehaviour
 {
     public string headerText = "", subText = "";
-    public int nodeType, minRange = 1, maxRange = 13, scrapValue, creatureScanID = -1;
+    public int nodeType, minRange = 1, maxRange = 13, scrapValue;
     public bool requiresLineOfSight = true;
 }
 
@@ -93,28 +91,17 @@ public partial class GrabbableObject : NetworkBehaviour
     public Item itemProperties;
     public int scrapValue;
     public bool grabbable = true, deactivated, isHeld, isPocketed, heldByPlayerOnServer, isHeldByEnemy, isBeingUsed;
-    public bool isInShipRoom, isInElevator, isInFactory = true, hasHitGround, itemUsedUp;
+    public bool isInShipRoom, isInElevator, isInFactory = true;
     public PlayerControllerB playerHeldBy;
-    public Transform parentObject, radarIcon;
+    public Transform parentObject;
     public Battery insertedBattery;
     public MeshRenderer mainObjectRenderer;
-    public Collider[] propColliders;
-    public Vector3 originalScale = Vector3.one, targetFloorPosition;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void Start()
     {
-        originalScale = transform.localScale;
-        propColliders = gameObject.GetComponentsInChildren<Collider>();
         if (mainObjectRenderer == null) mainObjectRenderer = gameObject.GetComponent<MeshRenderer>();
         if (itemProperties != null && itemProperties.requiresBattery && insertedBattery == null) insertedBattery = new Battery(false, 1f);
-    }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public virtual void Update()
-    {
-        // A held item follows the hand it is parented under; a loose one rests where it was left.
-        if (!isHeld) targetFloorPosition = transform.position;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -150,9 +137,6 @@ public partial class GrabbableObject : NetworkBehaviour
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    public virtual void GrabItem() { }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void DiscardItem()
     {
         if (playerHeldBy != null)
@@ -160,11 +144,7 @@ public partial class GrabbableObject : NetworkBehaviour
             playerHeldBy.IsInspectingItem = false;
             playerHeldBy.activatingItem = false;
         }
-        isBeingUsed = isBeingUsed && !(itemProperties != null && itemProperties.requiresBattery && insertedBattery != null && insertedBattery.empty);
     }
-
-    [MethodImpl(MethodImplOptions.NoInlining)]
-    public virtual void ItemActivate(bool used, bool buttonDown = true) { }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void ItemInteractLeftRight(bool right) { }

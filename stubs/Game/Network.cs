@@ -11,9 +11,7 @@ public partial class GameNetworkManager : MonoBehaviour
 
     public PlayerControllerB localPlayerController;
     public string currentSaveFileName = "LCSaveFile1";
-    public int saveFileNum;
-    public bool isHostingGame, disableSteam = true;
-    public int gameVersionNum = 72;
+    public bool isHostingGame;
 
     private void Awake()
     {
@@ -64,7 +62,7 @@ public partial class GameNetworkManager : MonoBehaviour
         ES3.Save("GroupCredits", Terminal.StartingCredits, currentSaveFileName);
         ES3.Save("Stats_DaysSpent", 0, currentSaveFileName);
         ES3.Save("UnlockedShipObjects", new int[0], currentSaveFileName);
-        ES3.Save("ProfitQuota", 130, currentSaveFileName);
+        ES3.Save("ProfitQuota", TimeOfDay.StartingQuota, currentSaveFileName);
         ES3.Save("QuotaFulfilled", 0, currentSaveFileName);
     }
 }

@@ -12,11 +12,9 @@ public enum CauseOfDeath
     Abandoned, Electrocution, Kicking, Burning, Stabbing, Fan, Inertia, Snipping, Scratching,
 }
 
+// A dead player's body; the plug-in only asks whether something belongs to one.
 public partial class DeadBodyInfo : MonoBehaviour
 {
-    public GameNetcodeStuff.PlayerControllerB playerScript;
-    public int playerObjectId;
-    public CauseOfDeath causeOfDeath;
 }
 
 namespace GameNetcodeStuff
@@ -31,21 +29,19 @@ namespace GameNetcodeStuff
         public GrabbableObject ItemOnlySlot;
         public int currentItemSlot;
         public GrabbableObject currentlyHeldObjectServer;
-        public GrabbableObject currentlyHeldObject;
         public bool isHoldingObject, twoHanded, twoHandedAnimation;
         public float timeSinceSwitchingSlots = 1f;
         public float carryWeight = 1f;
         public float grabDistance = 3f;
 
         public string playerUsername = "Player";
-        public ulong playerClientId, actualClientId;
+        public ulong playerClientId;
         public int health = 100;
         public float healthRegenerateTimer;
-        public bool isPlayerDead, criticallyInjured, bleedingHeavily;
+        public bool isPlayerDead, criticallyInjured;
         public bool isPlayerControlled = true, isHostPlayerObject;
-        public bool isInHangarShipRoom, isInElevator, isInsideFactory;
+        public bool isInHangarShipRoom, isInElevator;
         public CauseOfDeath causeOfDeath;
-        public DeadBodyInfo deadBody;
 
         public bool isTypingChat, inTerminalMenu, inSpecialMenu, isGrabbingObjectAnimation, inSpecialInteractAnimation;
         public bool throwingObject, activatingItem, jetpackControls, disablingJetpackControls, IsInspectingItem;
@@ -53,7 +49,7 @@ namespace GameNetcodeStuff
 
         public Animator playerBodyAnimator;
         public Camera gameplayCamera;
-        public Transform localItemHolder, serverItemHolder;
+        public Transform localItemHolder;
         public Image cursorIcon;
         public TextMeshProUGUI cursorTip;
         public GrabbableObject hoveringOverItem;
@@ -67,7 +63,6 @@ namespace GameNetcodeStuff
             cam.transform.localPosition = new Vector3(0f, 1.6f, 0f);
             gameplayCamera = cam.AddComponent<Camera>();
             localItemHolder = Child("LocalItemHolder", new Vector3(0.2f, 1.2f, 0.4f));
-            serverItemHolder = Child("ServerItemHolder", new Vector3(0.2f, 1.2f, 0.4f));
             // The game's cursor icon and hover tip live on the HUD canvas; here on a canvas of the player's own.
             var canvas = new GameObject("PlayerCursorCanvas", typeof(RectTransform));
             canvas.transform.SetParent(transform, false);
@@ -141,6 +136,7 @@ namespace GameNetcodeStuff
             if (hoveringOverItem != null)
             {
                 cursorIcon.enabled = true;
+                // The game writes the default key itself; the plug-in's patch puts the bound one.
                 cursorTip.text = FirstEmptySlot() < 0 || (hoveringOverItem.itemProperties != null && hoveringOverItem.itemProperties.twoHanded && twoHanded)
                     ? "Inventory full!" : "Grab : [E]";
             }
@@ -173,13 +169,13 @@ namespace GameNetcodeStuff
             if (next != null)
             {
                 next.EquipItem();
-                currentlyHeldObjectServer = currentlyHeldObject = next;
+                currentlyHeldObjectServer = next;
                 isHoldingObject = true;
                 twoHanded = twoHandedAnimation = next.itemProperties != null && next.itemProperties.twoHanded;
             }
             else
             {
-                currentlyHeldObjectServer = currentlyHeldObject = null;
+                currentlyHeldObjectServer = null;
                 isHoldingObject = twoHanded = twoHandedAnimation = false;
                 if (IsLocal && HUDManager.Instance != null) HUDManager.Instance.ClearControlTips();
             }
@@ -214,23 +210,12 @@ namespace GameNetcodeStuff
             item.EnablePhysics(false);
             item.isInShipRoom = isInHangarShipRoom;
             item.isInElevator = isInElevator;
-            item.GrabItem();
             var network = item.gameObject.GetComponent<NetworkObject>();
             if (network != null) network.ChangeOwnership(playerClientId);
             if (item.itemProperties != null) carryWeight += Mathf.Clamp(item.itemProperties.weight - 1f, 0f, 10f);
             if (slot == currentItemSlot) SwitchToItemSlot(slot);
             else item.PocketItem();
             if (IsLocal && HUDManager.Instance != null) { HUDManager.Instance.RefreshSlots(this); HUDManager.Instance.UpdateWeightCounter(); }
-        }
-
-        /// <summary>Stand-in helper: picks up the item the player is aiming at into the first free slot.</summary>
-        public bool GrabAimedItem()
-        {
-            SetHoverTipAndCurrentInteractTrigger();
-            int slot = FirstEmptySlot();
-            if (hoveringOverItem == null || slot < 0) return false;
-            GrabItem(hoveringOverItem, slot);
-            return true;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
@@ -243,7 +228,7 @@ namespace GameNetcodeStuff
             Release(item, placeObject && parentObjectTo != null ? parentObjectTo.transform : null, target);
             if (currentItemSlot == UtilitySlot) ItemOnlySlot = null;
             else if (currentItemSlot >= 0 && currentItemSlot < ItemSlots.Length) ItemSlots[currentItemSlot] = null;
-            currentlyHeldObjectServer = currentlyHeldObject = null;
+            currentlyHeldObjectServer = null;
             isHoldingObject = twoHanded = twoHandedAnimation = false;
             // The server's confirmation (ThrowObjectClientRpc) arrives at once on the host.
             throwingObject = false;
@@ -280,7 +265,7 @@ namespace GameNetcodeStuff
             }
             if (ItemOnlySlot != null) Release(ItemOnlySlot, null, transform.position);
             ItemOnlySlot = null;
-            currentlyHeldObjectServer = currentlyHeldObject = null;
+            currentlyHeldObjectServer = null;
             isHoldingObject = twoHanded = twoHandedAnimation = false;
             carryWeight = 1f;
             if (IsLocal && HUDManager.Instance != null) { HUDManager.Instance.RefreshSlots(this); HUDManager.Instance.UpdateWeightCounter(); }
@@ -315,10 +300,7 @@ namespace GameNetcodeStuff
             {
                 var body = new GameObject(playerUsername + " body");
                 body.transform.position = transform.position + positionOffset;
-                deadBody = body.AddComponent<DeadBodyInfo>();
-                deadBody.playerScript = this;
-                deadBody.playerObjectId = (int)playerClientId;
-                deadBody.causeOfDeath = causeOfDeath;
+                body.AddComponent<DeadBodyInfo>();
             }
             if (IsLocal && HUDManager.Instance != null) HUDManager.Instance.UpdateHealthUI(0, true);
         }
@@ -327,8 +309,6 @@ namespace GameNetcodeStuff
         public void MakeCriticallyInjured(bool enable)
         {
             criticallyInjured = enable;
-            bleedingHeavily = enable;
-            if (playerBodyAnimator != null) playerBodyAnimator.SetBool("Limp", enable);
         }
 
         /// <summary>Stand-in helper: a player object named <paramref name="name"/>, owned by <paramref name="clientId"/>.</summary>
@@ -338,7 +318,7 @@ namespace GameNetcodeStuff
             go.AddComponent<NetworkObject>();
             var player = go.AddComponent<PlayerControllerB>();
             player.playerUsername = name;
-            player.playerClientId = player.actualClientId = clientId;
+            player.playerClientId = clientId;
             player.isHostPlayerObject = clientId == 0;
             player.SetOwner(clientId);
             return player;

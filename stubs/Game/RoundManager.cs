@@ -1,6 +1,5 @@
 // Stand-in for the game's RoundManager (Lethal Company): the level's scrap, enemies and end-of-round cleanup; only what the plug-in calls.
 using System;
-using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Unity.Netcode;
 using UnityEngine;
@@ -12,8 +11,7 @@ public partial class RoundManager : NetworkBehaviour
     public Transform spawnedScrapContainer;
     public float totalScrapValueInLevel;
     public int scrapCollectedInLevel, valueOfFoundScrapItems;
-    public bool dungeonIsGenerating, dungeonFinishedGeneratingForAllPlayers = true;
-    public List<EnemyAI> SpawnedEnemies = new List<EnemyAI>();
+    public bool dungeonIsGenerating;
 
     private void Awake()
     {
@@ -28,7 +26,6 @@ public partial class RoundManager : NetworkBehaviour
     {
         totalScrapValueInLevel = 0f;
         scrapCollectedInLevel = valueOfFoundScrapItems = 0;
-        SpawnedEnemies.Clear();
     }
 
     /// <summary>The level's scrap values reach every client: each item takes its value, and the level's counters are set as at level start.</summary>
@@ -49,7 +46,7 @@ public partial class RoundManager : NetworkBehaviour
         valueOfFoundScrapItems = 0;
     }
 
-    /// <summary>Stand-in helper (host): spawns scrap of <paramref name="item"/> in the level with its value synced as at level start.</summary>
+    /// <summary>Stand-in helper (host): spawns scrap of <paramref name="item"/> in the level with its value set and counted in the level's total.</summary>
     public GrabbableObject SpawnScrap(Item item, Vector3 position, int value)
     {
         GameObject go = Instantiate(item.spawnPrefab, position, Quaternion.identity, spawnedScrapContainer);
@@ -75,7 +72,6 @@ public partial class RoundManager : NetworkBehaviour
         var enemy = (EnemyAI)go.AddComponent(enemyClass);
         enemy.thisNetworkObject = network;
         network.Spawn(true);
-        SpawnedEnemies.Add(enemy);
         return enemy;
     }
 
@@ -92,7 +88,6 @@ public partial class RoundManager : NetworkBehaviour
         }
         foreach (EnemyAI enemy in FindObjectsOfType<EnemyAI>())
             if (enemy != null) Despawn(enemy.gameObject);
-        SpawnedEnemies.Clear();
     }
 
     /// <summary>Clients drop the level's enemies before its scene unloads.</summary>
@@ -101,7 +96,6 @@ public partial class RoundManager : NetworkBehaviour
     {
         foreach (EnemyAI enemy in FindObjectsOfType<EnemyAI>())
             if (enemy != null) Destroy(enemy.gameObject);
-        SpawnedEnemies.Clear();
     }
 
     private static void Despawn(GameObject go)

@@ -23,10 +23,9 @@ public partial class UnlockableItem
     public string unlockableName = "";
     /// <summary>0 = suit, 1 = ship object.</summary>
     public int unlockableType;
-    public bool alreadyUnlocked, alwaysInStock, IsPlaceable, spawnPrefab, canBeStored = true, hasBeenUnlockedByPlayer, inStorage, hasBeenMoved;
+    public bool alreadyUnlocked, alwaysInStock, IsPlaceable, spawnPrefab, canBeStored = true, hasBeenUnlockedByPlayer, inStorage;
     public int maxNumber = 1;
     public Material suitMaterial;
-    public GameObject prefabObject;
     /// <summary>The store page of a rotating decoration (null for everything else).</summary>
     public TerminalNode shopSelectionNode;
 }
@@ -43,9 +42,8 @@ public partial class StartOfRound : NetworkBehaviour
     public GameObject[] allPlayerObjects = Array.Empty<GameObject>();
     public PlayerControllerB localPlayerController;
     public bool localPlayerUsingController, inShipPhase = true, shipHasLanded, shipIsLeaving, allPlayersDead;
-    public bool beganLoadingNewLevel, isChallengeFile, travellingToNewLevel, newGameIsLoading;
+    public bool beganLoadingNewLevel, isChallengeFile;
     public int connectedPlayersAmount, livingPlayers, gameStats_daysSpent, randomMapSeed;
-    public Transform elevatorTransform;
     /// <summary>Seconds from ShipLeave until the ship is in orbit and the day ends.</summary>
     public float shipLeaveSeconds = 5f;
 
@@ -54,9 +52,6 @@ public partial class StartOfRound : NetworkBehaviour
     {
         Instance = this;
         randomMapSeed = new System.Random().Next(1, 100000000);
-        var ship = new GameObject("HangarShip");
-        ship.transform.SetParent(transform, false);
-        elevatorTransform = ship.transform;
 
         allItemsList = ScriptableObject.CreateInstance<AllItemsList>();
         // Base-game scrap: one-handed and two-handed props (the prefab has its AudioSource, icon and sounds).
@@ -135,6 +130,7 @@ public partial class StartOfRound : NetworkBehaviour
         if (IsServer)
         {
             int scrap = RoundManager.Instance != null ? RoundManager.Instance.scrapCollectedInLevel : 0;
+            // No dead body is carried back to the ship in the stand-in, so none is insured.
             EndOfGameClientRpc(0, gameStats_daysSpent + 1, allPlayerScripts.Length, scrap);
         }
     }
@@ -209,7 +205,5 @@ public partial class StartOfRound : NetworkBehaviour
         var item = list[unlockableID];
         if (item.alreadyUnlocked || item.hasBeenUnlockedByPlayer) { item.inStorage = false; return; }
         item.hasBeenUnlockedByPlayer = true;
-        if (item.spawnPrefab && item.prefabObject != null && elevatorTransform != null)
-            Instantiate(item.prefabObject, elevatorTransform);
     }
 }

@@ -16,9 +16,9 @@ public partial class TimeOfDay : NetworkBehaviour
     public bool currentDayTimeStarted, timeHasStarted;
     /// <summary>The fraction of the day at which the ship leaves by itself.</summary>
     public float shipLeaveAutomaticallyTime = 0.998f;
+    public const int StartingQuota = 130;
     public int votesForShipToLeaveEarly;
-    public bool votedShipToLeaveEarlyThisRound;
-    public int profitQuota = 130, quotaFulfilled, daysUntilDeadline = 3, timesFulfilledQuota;
+    public int profitQuota = StartingQuota, quotaFulfilled, daysUntilDeadline = 3;
     /// <summary>Game seconds between the host's clock syncs.</summary>
     public float syncInterval = 10f;
     private float _globalTimeAtStartOfDay, _lastSyncedTime;
@@ -39,7 +39,6 @@ public partial class TimeOfDay : NetworkBehaviour
         currentDayTime = normalizedTimeOfDay = 0f;
         shipLeaveAutomaticallyTime = 0.998f;
         votesForShipToLeaveEarly = 0;
-        votedShipToLeaveEarlyThisRound = false;
         currentDayTimeStarted = timeHasStarted = true;
     }
 
@@ -48,8 +47,8 @@ public partial class TimeOfDay : NetworkBehaviour
 
     public void ResetQuota()
     {
-        profitQuota = 130;
-        quotaFulfilled = timesFulfilledQuota = 0;
+        profitQuota = StartingQuota;
+        quotaFulfilled = 0;
         daysUntilDeadline = 3;
         timeUntilDeadline = totalTime * daysUntilDeadline;
     }
@@ -104,6 +103,5 @@ public partial class TimeOfDay : NetworkBehaviour
     {
         shipLeaveAutomaticallyTime = timeToLeaveEarly;
         votesForShipToLeaveEarly = votes;
-        votedShipToLeaveEarlyThisRound = true;
     }
 }

@@ -10,7 +10,7 @@ public static partial class ES3
     /// <summary>Stand-in only: the folder that holds the save files (the game's persistent data folder).</summary>
     public static string SaveFolder = Path.Combine(Path.GetTempPath(), "LethalCompanySaves");
 
-    public static string PathOf(string filePath) => Path.IsPathRooted(filePath) ? filePath : Path.Combine(SaveFolder, filePath);
+    private static string PathOf(string filePath) => Path.IsPathRooted(filePath) ? filePath : Path.Combine(SaveFolder, filePath);
 
     public static void Save<T>(string key, T value, string filePath)
     {
@@ -34,16 +34,6 @@ public static partial class ES3
             : throw new KeyNotFoundException($"Key \"{key}\" was not found in file \"{filePath}\".");
 
     public static bool KeyExists(string key, string filePath) => Read(filePath).ContainsKey(key);
-    public static bool FileExists(string filePath) => File.Exists(PathOf(filePath));
-    public static void DeleteFile(string filePath) { if (FileExists(filePath)) File.Delete(PathOf(filePath)); }
-
-    public static void DeleteKey(string key, string filePath)
-    {
-        if (!KeyExists(key, filePath)) return;
-        var values = Read(filePath);
-        values.Remove(key);
-        Write(filePath, values);
-    }
 
     private static Dictionary<string, string> Read(string filePath)
     {

@@ -9,7 +9,7 @@ public partial class IngamePlayerSettings : MonoBehaviour
     public static IngamePlayerSettings Instance;
 
     /// <summary>The game's actions and their default keyboard/mouse bindings.</summary>
-    public static readonly (string Action, string Path)[] DefaultBindings =
+    private static readonly (string Action, string Path)[] DefaultBindings =
     {
         ("Jump", "<Keyboard>/space"), ("Crouch", "<Keyboard>/ctrl"), ("Sprint", "<Keyboard>/shift"),
         ("Interact", "<Keyboard>/e"), ("ActivateItem", "<Mouse>/leftButton"), ("ItemSecondaryUse", "<Keyboard>/q"),
@@ -22,7 +22,6 @@ public partial class IngamePlayerSettings : MonoBehaviour
     public List<(string Action, int Index, string Path)> savedKeyBindings = new List<(string, int, string)>();
     /// <summary>What the Controls menu shows for each action, rebuilt by UpdateAllKeybindOptions.</summary>
     public Dictionary<string, string> keybindOptions = new Dictionary<string, string>();
-    public bool changesNotApplied;
 
     private void Awake()
     {
@@ -32,8 +31,8 @@ public partial class IngamePlayerSettings : MonoBehaviour
         LoadSettingsFromPrefs();
     }
 
-    /// <summary>Stand-in helper: the game's action asset with its one "Movement" map, enabled.</summary>
-    public static InputActionAsset CreateGameActions()
+    /// <summary>The game's action asset with its one "Movement" map, enabled.</summary>
+    private static InputActionAsset CreateGameActions()
     {
         var asset = ScriptableObject.CreateInstance<InputActionAsset>();
         asset.name = "InputActions";
@@ -75,7 +74,6 @@ public partial class IngamePlayerSettings : MonoBehaviour
             for (int i = 0; i < action.bindings.Count; i++)
                 if (!string.IsNullOrEmpty(action.bindings[i].overridePath))
                     savedKeyBindings.Add((action.name, i, action.bindings[i].overridePath));
-        changesNotApplied = false;
         UpdateGameToMatchSettings();
     }
 
@@ -83,7 +81,6 @@ public partial class IngamePlayerSettings : MonoBehaviour
     public void DiscardChangedSettings()
     {
         ApplySaved();
-        changesNotApplied = false;
         UpdateAllKeybindOptions();
         UpdateGameToMatchSettings();
     }
@@ -92,7 +89,6 @@ public partial class IngamePlayerSettings : MonoBehaviour
     public void ResetAllKeybinds()
     {
         foreach (InputAction action in AllActions()) action.RemoveAllBindingOverrides();
-        changesNotApplied = true;
         UpdateAllKeybindOptions();
     }
 
@@ -100,7 +96,6 @@ public partial class IngamePlayerSettings : MonoBehaviour
     public void Rebind(string actionName, string path, int bindingIndex = 0)
     {
         InputSystem.actions.FindAction(actionName, true).ApplyBindingOverride(bindingIndex, path);
-        changesNotApplied = true;
         UpdateAllKeybindOptions();
     }
 

@@ -11,17 +11,17 @@ using UnityEngine;
 public partial class TerminalNode : ScriptableObject
 {
     public string displayText = "";
-    public string terminalEvent = "", creatureName = "";
-    public bool clearPreviousText = true, isConfirmationNode, buyUnlockable, returnFromStorage, overrideOptions, acceptAnything;
-    public int maxCharactersToType = 25, buyItemIndex = -1, buyVehicleIndex = -1, buyRerouteToMoon = -1, displayPlanetInfo = -1;
-    public int shipUnlockableID = -1, itemCost, creatureFileID = -1, storyLogFileID = -1, playSyncedClip = -1;
+    public string creatureName = "";
+    public bool clearPreviousText = true, isConfirmationNode, buyUnlockable;
+    public int maxCharactersToType = 25, buyItemIndex = -1;
+    public int shipUnlockableID = -1, itemCost;
     public CompatibleNoun[] terminalOptions = Array.Empty<CompatibleNoun>();
 }
 
 public partial class TerminalKeyword : ScriptableObject
 {
     public string word = "";
-    public bool isVerb, accessTerminalObjects;
+    public bool isVerb;
     public CompatibleNoun[] compatibleNouns = Array.Empty<CompatibleNoun>();
     public TerminalNode specialKeywordResult;
     public TerminalKeyword defaultVerb;
@@ -46,7 +46,6 @@ public partial class BuyableVehicle
 {
     public string vehicleDisplayName = "";
     public int creditsWorth;
-    public GameObject vehiclePrefab, secondaryPrefab;
 }
 
 public partial class Terminal : NetworkBehaviour
@@ -54,31 +53,27 @@ public partial class Terminal : NetworkBehaviour
     public const int StartingCredits = 60;
     /// <summary>Store prices of the unlockables sold all the time (suits and ship upgrades).</summary>
     public static readonly Dictionary<string, int> UnlockablePrices = new Dictionary<string, int>
-    { ["Green suit"] = 60, ["Hazard suit"] = 90, ["Pajama suit"] = 900, ["Loud horn"] = 100, ["Teleporter"] = 375, ["Signal translator"] = 255 };
+    { ["Green suit"] = 60, ["Hazard suit"] = 90, ["Loud horn"] = 100, ["Teleporter"] = 375 };
     /// <summary>Stand-in hook: raised in Awake once the game's own nodes exist, e.g. for LethalLib to add its store entries.</summary>
     public static event Action<Terminal> Awakened;
 
     public int groupCredits = StartingCredits;
-    public bool useCreditsCooldown, terminalInUse;
+    public bool useCreditsCooldown;
     public TerminalNodesList terminalNodes;
     public Item[] buyableItemsList = Array.Empty<Item>();
     public BuyableVehicle[] buyableVehicles = Array.Empty<BuyableVehicle>();
     public int[] itemSalesPercentages = Array.Empty<int>();
     public List<TerminalNode> ShipDecorSelection = new List<TerminalNode>();
     public List<int> orderedItemsFromTerminal = new List<int>();
-    public int numberOfItemsInDropship, totalCostOfItems, playerDefinedAmount = 1;
+    public int totalCostOfItems, playerDefinedAmount = 1;
     public TerminalNode currentNode;
     public string currentText = "";
-    public TMPro.TextMeshProUGUI screenText;
     public TerminalKeyword buyKeyword;
     private TerminalNode _parseError, _notEnoughCredits, _alreadyUnlocked, _cancelled;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Awake()
     {
-        var screen = new GameObject("TerminalScreen", typeof(RectTransform));
-        screen.transform.SetParent(transform, false);
-        screenText = screen.AddComponent<TMPro.TextMeshProUGUI>();
         terminalNodes = ScriptableObject.CreateInstance<TerminalNodesList>();
         _parseError = Node("ParseError", "[There was no action supplied with the word.]\n\n");
         _notEnoughCredits = Node("NotEnoughCredits", "You could not afford these items!\nYour balance is [playerCredits]. Total cost of these items is [totalCost].\n\n");
@@ -140,8 +135,8 @@ public partial class Terminal : NetworkBehaviour
         return page;
     }
 
-    /// <summary>Stand-in helper: puts a store page under BUY with its own word (the name in lower case).</summary>
-    public void AddToStore(string name, TerminalNode page)
+    /// <summary>Puts a store page under BUY with its own word (the name in lower case).</summary>
+    private void AddToStore(string name, TerminalNode page)
     {
         TerminalKeyword noun = terminalNodes.allKeywords.FirstOrDefault(k => k != null && k.word == name.ToLowerInvariant()) ?? Keyword(name.ToLowerInvariant());
         noun.defaultVerb = buyKeyword;
@@ -196,14 +191,14 @@ public partial class Terminal : NetworkBehaviour
     }
 
     /// <summary>The local player sits at the terminal (its interact trigger) and leaves it.</summary>
-    public void BeginUsingTerminal() { terminalInUse = true; var me = GameNetworkManager.Instance?.localPlayerController; if (me != null) me.inTerminalMenu = true; }
-    public void QuitTerminal(bool syncTerminalInUse = true) { terminalInUse = false; var me = GameNetworkManager.Instance?.localPlayerController; if (me != null) me.inTerminalMenu = false; }
+    public void BeginUsingTerminal() { var me = GameNetworkManager.Instance?.localPlayerController; if (me != null) me.inTerminalMenu = true; }
+    public void QuitTerminal(bool syncTerminalInUse = true) { var me = GameNetworkManager.Instance?.localPlayerController; if (me != null) me.inTerminalMenu = false; }
 
     /// <summary>Stand-in helper: types a line into the terminal and submits it, as the player's Enter does.</summary>
     public TerminalNode Submit(string typed)
     {
         TerminalNode node = ParsePlayerSentence(typed) ?? _parseError;
-        if (node.buyItemIndex >= 0 || node.shipUnlockableID >= 0 || node.buyVehicleIndex >= 0) LoadNewNodeIfAffordable(node);
+        if (node.buyItemIndex >= 0 || node.shipUnlockableID >= 0) LoadNewNodeIfAffordable(node);
         else LoadNewNode(node);
         return currentNode;
     }
@@ -243,7 +238,7 @@ public partial class Terminal : NetworkBehaviour
     // A word is typed in full or by a start of at least three letters.
     private static bool Matches(string word, string typed) => word == typed || (typed.Length >= 3 && word.StartsWith(typed, StringComparison.Ordinal));
 
-    /// <summary>Shows a node: its text through TextPostProcess onto the screen.</summary>
+    /// <summary>Shows a node: its text through TextPostProcess onto the screen (currentText).</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void LoadNewNode(TerminalNode node)
     {
@@ -251,7 +246,6 @@ public partial class Terminal : NetworkBehaviour
         currentNode = node;
         string text = TextPostProcess(node.displayText, node);
         currentText = node.clearPreviousText ? text : currentText + text;
-        if (screenText != null) screenText.text = currentText;
     }
 
     /// <summary>A purchase node: checks the credits and buys (unlockables through StartOfRound's server RPC), then shows the node.</summary>
@@ -284,7 +278,6 @@ public partial class Terminal : NetworkBehaviour
             {
                 groupCredits = Mathf.Clamp(groupCredits - totalCostOfItems, 0, 10000000);
                 for (int i = 0; i < playerDefinedAmount; i++) orderedItemsFromTerminal.Add(node.buyItemIndex);
-                numberOfItemsInDropship += playerDefinedAmount;
             }
         }
         LoadNewNode(node);

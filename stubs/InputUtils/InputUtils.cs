@@ -11,19 +11,16 @@ public partial class InputActionAttribute : Attribute
 {
     public string KbmPath { get; }
     public string Name { get; set; }
-    public string GamepadPath { get; set; }
-    public string ActionId { get; set; }
     public InputActionAttribute(string kbmPath) => KbmPath = kbmPath;
 }
 
 /// <summary>
 /// A mod's own actions: each public InputAction property marked [InputAction] gets an enabled action with the
-/// attribute's default keyboard/mouse path (and gamepad path, if any) in this instance's own asset.
+/// attribute's default keyboard/mouse path in this instance's own asset.
 /// </summary>
 public abstract partial class LcInputActions
 {
     public InputActionAsset Asset { get; }
-    public bool Enabled => Asset.enabled;
 
     protected LcInputActions()
     {
@@ -34,13 +31,8 @@ public abstract partial class LcInputActions
         {
             var attr = prop.GetCustomAttribute<InputActionAttribute>();
             if (attr == null || prop.PropertyType != typeof(InputAction) || !prop.CanWrite) continue;
-            InputAction action = map.AddAction(attr.Name ?? prop.Name, InputActionType.Button, attr.KbmPath);
-            if (!string.IsNullOrEmpty(attr.GamepadPath)) action.AddBinding(attr.GamepadPath);
-            prop.SetValue(this, action);
+            prop.SetValue(this, map.AddAction(attr.Name ?? prop.Name, InputActionType.Button, attr.KbmPath));
         }
         Asset.Enable();
     }
-
-    public void Enable() => Asset.Enable();
-    public void Disable() => Asset.Disable();
 }

@@ -67,8 +67,6 @@ public static partial class Unlockables
     }
 
     public static readonly List<RegisteredUnlockable> registeredUnlockables = new List<RegisteredUnlockable>();
-    /// <summary>Credits price per registered unlockable (-1: not sold).</summary>
-    public static readonly Dictionary<UnlockableItem, int> Prices = new Dictionary<UnlockableItem, int>();
 
     public static void RegisterUnlockable(UnlockableItem unlockable, StoreType storeType = StoreType.None,
         TerminalNode buyNode1 = null, TerminalNode buyNode2 = null, TerminalNode itemInfo = null, int price = -1)
@@ -76,7 +74,6 @@ public static partial class Unlockables
         GamePatches.Ensure();
         registeredUnlockables.Add(new RegisteredUnlockable
         { unlockable = unlockable, StoreType = storeType, price = price });
-        Prices[unlockable] = price;
         // Ship upgrades are sold all the time: the terminal stand-in lists them by name with this price.
         if (storeType == StoreType.ShipUpgrade) Terminal.UnlockablePrices[unlockable.unlockableName] = price;
     }

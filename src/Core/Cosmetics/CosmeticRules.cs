@@ -48,8 +48,8 @@ public static class SaveRules
 
 public static class CosmeticRules
 {
-    public const int SuitType = 0;
-    public const int ShipObjectType = 1;
+    private const int SuitType = 0;
+    private const int ShipObjectType = 1;
 
     /// <summary>
     /// Suits are always cosmetic. A ship object is a decoration when it is bought from the rotating

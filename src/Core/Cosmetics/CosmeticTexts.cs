@@ -33,7 +33,8 @@ public static class CosmeticTexts
     /// <summary>An unknown key comes back as itself, so a missing text shows up instead of throwing.</summary>
     public static string Format(Language lang, string key, params string[] args)
     {
-        Dictionary<string, string> table = lang == Language.Portuguese ? Portuguese : English;
+        // Every language other than English gets the Portuguese texts.
+        Dictionary<string, string> table = lang == Language.English ? English : Portuguese;
         if (key == null || !table.TryGetValue(key, out string text)) return key ?? "";
         return args == null || args.Length == 0 ? text : string.Format(CultureInfo.InvariantCulture, text, args);
     }

@@ -17,7 +17,7 @@ public sealed class HostCosmeticsState
     {
         bool before = PricesInPoints;
         Known = true;
-        Points = message.Points < 0 ? 0 : message.Points;
+        Points = message.Points;
         Enabled = message.Enabled;
         Percent = message.Percent;
         return before != PricesInPoints;

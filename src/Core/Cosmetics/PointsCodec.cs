@@ -8,7 +8,7 @@ namespace ZalleZa.Core.Cosmetics;
 // which the network side reports as a message from another version of the mod.
 public static class PointsCodec
 {
-    public const byte Version = 1;
+    private const byte Version = 1;
     // 1 version + 4 points + 4 delta + 1 reason + 1 enabled + 1 percent.
     private const int Size = 12;
 

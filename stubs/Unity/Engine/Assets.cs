@@ -2,14 +2,13 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureFormat { RGBA32 = 4 }
+    public enum TextureWrapMode { Repeat, Clamp }
+    public enum FilterMode { Bilinear = 1 }
 
     public partial class Texture : Object
     {
@@ -23,16 +22,12 @@ namespace UnityEngine
     public partial class Texture2D : Texture
     {
         Color32[] _px;
-        public TextureFormat format { get; private set; }
-        public bool isReadable { get; internal set; } = true;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear) { format = textureFormat; Reinitialize(width, height); }
-        public bool Reinitialize(int width, int height) { this.width = width; this.height = height; _px = new Color32[Math.Max(0, width * height)]; return true; }
+        public Texture2D(int width, int height) => Reinitialize(width, height);
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) => Reinitialize(width, height);
+        internal void Reinitialize(int width, int height) { this.width = width; this.height = height; _px = new Color32[Math.Max(0, width * height)]; }
         public void SetPixels32(Color32[] colors) { if (colors.Length != _px.Length) throw new ArgumentException("Array size must match the texture size."); Array.Copy(colors, _px, _px.Length); }
-        public Color32[] GetPixels32() => (Color32[])_px.Clone();
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { if (makeNoLongerReadable) isReadable = false; }
-        internal override Object CloneAsset() { var t = (Texture2D)base.CloneAsset(); t._px = (Color32[])_px.Clone(); return t; }
+        // Nothing is uploaded to a GPU, so there is nothing to do.
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 
     public static partial class ImageConversion
@@ -46,7 +41,6 @@ namespace UnityEngine
             int w = BigEndian(data, 16), h = BigEndian(data, 20);
             if (w <= 0 || h <= 0) return false;
             tex.Reinitialize(w, h);
-            if (markNonReadable) tex.isReadable = false;
             return true;
         }
         static int BigEndian(byte[] d, int i) => (d[i] << 24) | (d[i + 1] << 16) | (d[i + 2] << 8) | d[i + 3];
@@ -55,31 +49,15 @@ namespace UnityEngine
     public partial class Sprite : Object
     {
         public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
-        // pivot is normalized; Unity keeps it in pixels.
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit)
-            => new Sprite { texture = texture, rect = rect, pivot = Vector2.Scale(pivot, rect.size), pixelsPerUnit = pixelsPerUnit };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => new Sprite { texture = texture };
     }
 
     public partial class Shader : Object
     {
-        static readonly Dictionary<string, Shader> Known = new Dictionary<string, Shader>();
         internal readonly HashSet<string> properties = new HashSet<string>();
-        static Shader()
-        {
-            Register("HDRP/Lit", "_BaseColor", "_BaseColorMap", "_Color", "_MainTex", "_EmissiveColor", "_NormalMap", "_Metallic", "_Smoothness");
-            Register("TextMeshPro/Distance Field", "_FaceColor", "_MainTex", "_OutlineColor", "_OutlineWidth", "_OutlineSoftness", "_FaceDilate", "_UnderlayColor");
-        }
-        /// <summary>Stand-in only: declares a shader (by name and property names) that Shader.Find can return.</summary>
-        public static Shader Register(string name, params string[] propertyNames)
-        {
-            var s = new Shader { name = name };
-            foreach (var p in propertyNames) s.properties.Add(p);
-            return Known[name] = s;
-        }
-        public static Shader Find(string name) => name != null && Known.TryGetValue(name, out var s) ? s : null;
+        // The game's shader, with the property names the plug-in and the game stand-ins use.
+        static readonly Shader Lit = new Shader { name = "HDRP/Lit", properties = { "_BaseColor", "_BaseColorMap", "_Color", "_MainTex" } };
+        public static Shader Find(string name) => name == Lit.name ? Lit : null;
     }
 
     public partial class Material : Object
@@ -88,56 +66,34 @@ namespace UnityEngine
         public Shader shader;
         internal static readonly Material DefaultMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "Default-Material" };
         public Material(Shader shader) { this.shader = shader; }
-        public Material(Material source) { name = source.name; shader = source.shader; CopyPropertiesFromMaterial(source); }
+        public Material(Material source) { name = source.name; shader = source.shader; _props = new Dictionary<string, object>(source._props); }
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
         public bool HasProperty(string name) => _props.ContainsKey(name) || (shader != null && shader.properties.Contains(name));
         public void SetColor(string name, Color v) => _props[name] = v;
         public Color GetColor(string name) => _props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public void SetTexture(string name, Texture v) => _props[name] = v;
         public Texture GetTexture(string name) => _props.TryGetValue(name, out var v) ? v as Texture : null;
         public void SetFloat(string name, float v) => _props[name] = v;
-        public float GetFloat(string name) => _props.TryGetValue(name, out var v) && v is float f ? f : 0;
         public void EnableKeyword(string k) => _props["keyword:" + k] = true;
-        public void DisableKeyword(string k) => _props.Remove("keyword:" + k);
-        public bool IsKeywordEnabled(string k) => _props.ContainsKey("keyword:" + k);
-        public void CopyPropertiesFromMaterial(Material m)
-        {
-            _props = new Dictionary<string, object>(m._props);
-        }
-        internal override Object CloneAsset() { var m = (Material)base.CloneAsset(); m.CopyPropertiesFromMaterial(this); return m; }
     }
 
     public partial class Mesh : Object
     {
         public Bounds bounds;
-        static readonly Dictionary<PrimitiveType, Mesh> Primitives = new Dictionary<PrimitiveType, Mesh>();
-        // The built-in primitive meshes are shared assets, sized as Unity's.
-        internal static Mesh Primitive(PrimitiveType type)
-        {
-            if (Primitives.TryGetValue(type, out var m)) return m;
-            Vector3 size = type switch { PrimitiveType.Capsule => new Vector3(1, 2, 1), PrimitiveType.Cylinder => new Vector3(1, 2, 1), PrimitiveType.Plane => new Vector3(10, 0, 10), PrimitiveType.Quad => new Vector3(1, 1, 0), _ => Vector3.one };
-            return Primitives[type] = new Mesh { name = type.ToString(), bounds = new Bounds(Vector3.zero, size) };
-        }
+        static Mesh _cube;
+        // The built-in cube mesh is a shared asset, one unit on each side as Unity's.
+        internal static Mesh Cube => _cube ??= new Mesh { name = "Cube", bounds = new Bounds(Vector3.zero, Vector3.one) };
     }
 
-    public partial class AudioClip : Object
-    {
-        public float length { get; set; }
-    }
+    public partial class AudioClip : Object { }
 
     public partial class AnimationCurve { }
 
-    public enum SystemLanguage
-    {
-        Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew,
-        Hungarian = 18, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak,
-        Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Hindi = 42, Unknown = 43
-    }
+    public enum SystemLanguage { English = 10, Portuguese = 28, Unknown = 43 }
 
     public static partial class Application
     {
-        // Two-letter ISO code of the current UI culture (falling back to the current culture when invariant).
+        // From the two-letter ISO code of the current UI culture (the current culture when that is invariant).
         public static SystemLanguage systemLanguage
         {
             get
@@ -147,71 +103,37 @@ namespace UnityEngine
                 switch (c.TwoLetterISOLanguageName)
                 {
                     case "pt": return SystemLanguage.Portuguese;
-                    case "en": case "iv": return SystemLanguage.English;
-                    case "es": return SystemLanguage.Spanish;
-                    case "fr": return SystemLanguage.French;
-                    case "de": return SystemLanguage.German;
-                    case "it": return SystemLanguage.Italian;
-                    case "nl": return SystemLanguage.Dutch;
-                    case "ru": return SystemLanguage.Russian;
-                    case "pl": return SystemLanguage.Polish;
-                    case "ja": return SystemLanguage.Japanese;
-                    case "ko": return SystemLanguage.Korean;
-                    case "zh": return SystemLanguage.Chinese;
-                    case "uk": return SystemLanguage.Ukrainian;
-                    case "tr": return SystemLanguage.Turkish;
-                    case "sv": return SystemLanguage.Swedish;
+                    case "en": case "iv": return SystemLanguage.English; // "iv": the invariant culture
                     default: return SystemLanguage.Unknown;
                 }
             }
         }
-        public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "UnityStandIn", "persistent");
-        public static string version { get; set; } = "1.0";
     }
 
     public static partial class Debug
     {
-        public static void Log(object message) => Console.WriteLine(message);
-        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
         public static void LogError(object message) => Console.Error.WriteLine("Error: " + message);
     }
 }
 
 namespace UnityEngine.SceneManagement
 {
-    public enum LoadSceneMode { Single, Additive }
-
     public partial struct Scene
     {
         public Scene(int handle, string name) { this.handle = handle; this.name = name; }
         public int handle { get; }
         public string name { get; }
-        public bool isLoaded { get { int h = handle; return SceneManager.Scenes.Exists(s => s.handle == h); } }
     }
 
-    /// <summary>Loaded scenes as plain data; a fresh start has one scene, "SampleSceneRelay" (the game's main
-    /// scene). Loading lays out no objects (the host does that); unloading destroys the scene's root objects.</summary>
+    /// <summary>Loaded scenes as plain data: the game's main scene, "SampleSceneRelay", loaded anew (with a new
+    /// handle) by each EngineLoop.Reset. Loading lays out no objects (the host does that).</summary>
     public static partial class SceneManager
     {
-        internal static readonly List<Scene> Scenes = new List<Scene>();
+        static readonly List<Scene> Scenes = new List<Scene>();
         static int _nextHandle = 1000;
         static SceneManager() => ResetScenes();
-        internal static int ActiveHandle => Scenes.Count > 0 ? Scenes[0].handle : 0;
-        internal static void ResetScenes() { Scenes.Clear(); LoadScene("SampleSceneRelay", LoadSceneMode.Additive); }
+        internal static void ResetScenes() { Scenes.Clear(); Scenes.Add(new Scene(_nextHandle += 2, "SampleSceneRelay")); }
         public static int sceneCount => Scenes.Count;
         public static Scene GetSceneAt(int index) => Scenes[index];
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
-        {
-            if (mode == LoadSceneMode.Single) foreach (var s in Scenes.ToArray()) UnloadSceneAsync(s.name);
-            Scenes.Add(new Scene(_nextHandle += 2, sceneName));
-        }
-        public static void UnloadSceneAsync(string sceneName)
-        {
-            int i = Scenes.FindIndex(s => s.name == sceneName);
-            if (i < 0) return;
-            int h = Scenes[i].handle;
-            foreach (var go in GameObject.All.ToArray()) if (!go.destroyed && go.transform.parentT == null && go.scene.handle == h) Object.Destroy(go);
-            Scenes.RemoveAt(i);
-        }
     }
 }

@@ -6,31 +6,23 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-    public enum AudioRolloffMode { Logarithmic, Linear, Custom }
-    public enum AudioSourceCurveType { CustomRolloff, SpatialBlend, ReverbZoneMix, Spread }
+    public enum QueryTriggerInteraction { UseGlobal, Ignore }
+    public enum RenderMode { ScreenSpaceOverlay, WorldSpace = 2 }
+    public enum AudioRolloffMode { Logarithmic, Custom = 2 }
+    public enum AudioSourceCurveType { CustomRolloff }
 
     public partial struct RaycastHit
     {
         public Collider collider { get; set; }
-        public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
-        public Transform transform => collider?.transform;
     }
 
     public static partial class Physics
     {
-        public const int IgnoreRaycastLayer = 4, DefaultRaycastLayers = -5, AllLayers = -1;
-        public static bool queriesHitTriggers = true;
+        public const int DefaultRaycastLayers = -5;
 
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, queryTriggerInteraction);
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-        public static bool Raycast(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray, out _, maxDistance, layerMask, queryTriggerInteraction);
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
             var hits = RaycastAll(ray, maxDistance, layerMask, queryTriggerInteraction);
@@ -39,17 +31,18 @@ namespace UnityEngine
         }
 
         // Slab test against the world bounds of every enabled collider on an active object, nearest first.
-        // A ray that starts inside a collider does not hit it, as in Unity.
+        // A ray that starts inside a collider does not hit it, as in Unity. UseGlobal hits triggers, as
+        // Unity's default physics settings do.
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
         {
-            bool triggers = queryTriggerInteraction == QueryTriggerInteraction.Collide || (queryTriggerInteraction == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);
+            bool triggers = queryTriggerInteraction != QueryTriggerInteraction.Ignore;
             var hits = new List<RaycastHit>();
             foreach (var c in Object.Live(typeof(Collider), false, true).Cast<Collider>())
             {
                 if (!c.enabled || (c.isTrigger && !triggers) || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 Bounds b = c.bounds;
                 if (b.Contains(ray.origin) || !b.IntersectRay(ray, out float d) || d > maxDistance) continue;
-                hits.Add(new RaycastHit { collider = c, distance = d, point = ray.GetPoint(d), normal = -ray.direction });
+                hits.Add(new RaycastHit { collider = c, distance = d });
             }
             return hits.OrderBy(h => h.distance).ToArray();
         }
@@ -77,93 +70,41 @@ namespace UnityEngine
         public override Bounds bounds => Physics.WorldBounds(transform, center, size);
     }
 
-    public partial class Rigidbody : Component { public bool isKinematic, useGravity = true; public Vector3 velocity; }
-
     public partial class Renderer : Component
     {
-        Material[] _mats = new Material[1];
-        bool _instanced;
-        public bool enabled = true, forceRenderingOff, receiveShadows = true;
-        public int sortingOrder;
-        public bool isVisible => enabled && gameObject.activeInHierarchy;
-        public Material sharedMaterial { get => _mats.Length > 0 ? _mats[0] : null; set { if (_mats.Length == 0) _mats = new Material[1]; _mats[0] = value; } }
-        public Material[] sharedMaterials { get => (Material[])_mats.Clone(); set => _mats = value != null ? (Material[])value.Clone() : new Material[0]; }
-        // Reading material(s) gives this renderer its own copies, as Unity does.
-        public Material material { get { Instance(); return sharedMaterial; } set { sharedMaterial = value; _instanced = true; } }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; _instanced = true; } }
-        void Instance() { if (_instanced) return; _instanced = true; for (int i = 0; i < _mats.Length; i++) if (_mats[i] != null) _mats[i] = new Material(_mats[i]) { name = _mats[i].name + " (Instance)" }; }
-        protected virtual Mesh BoundsMesh => GetComponent<MeshFilter>()?.sharedMesh;
-        public Bounds bounds { get { var m = BoundsMesh; return m != null ? Physics.WorldBounds(transform, m.bounds.center, m.bounds.size) : new Bounds(transform.position, Vector3.zero); } }
+        public bool enabled = true;
+        public Material sharedMaterial;
     }
     public partial class MeshRenderer : Renderer { }
-    public partial class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh;
-        protected override Mesh BoundsMesh => sharedMesh;
-    }
-    public partial class MeshFilter : Component
-    {
-        public Mesh sharedMesh;
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
-    }
+    public partial class SkinnedMeshRenderer : Renderer { }
+    public partial class MeshFilter : Component { public Mesh sharedMesh; }
 
+    // Nothing is heard: an audio source is its settings.
     public partial class AudioSource : Behaviour
     {
-        public AudioClip clip;
         public AudioMixerGroup outputAudioMixerGroup;
-        public float volume = 1f, pitch = 1f, spatialBlend, dopplerLevel = 1f, minDistance = 1f, maxDistance = 500f, time;
-        public bool loop, playOnAwake = true, mute, isPlaying;
+        public float spatialBlend, dopplerLevel = 1f, minDistance = 1f, maxDistance = 500f;
+        public bool playOnAwake = true;
         public AudioRolloffMode rolloffMode;
         readonly Dictionary<AudioSourceCurveType, AnimationCurve> _curves = new Dictionary<AudioSourceCurveType, AnimationCurve>();
-        /// <summary>Stand-in only: clips given to PlayOneShot, in order (nothing is heard).</summary>
-        public readonly List<AudioClip> PlayedOneShots = new List<AudioClip>();
-        public void Play() => isPlaying = clip != null;
-        public void Stop() => isPlaying = false;
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-        public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) PlayedOneShots.Add(clip); }
+        public void PlayOneShot(AudioClip clip, float volumeScale) { }
         public void SetCustomCurve(AudioSourceCurveType type, AnimationCurve curve) => _curves[type] = curve;
         public AnimationCurve GetCustomCurve(AudioSourceCurveType type) => _curves.TryGetValue(type, out var c) ? c : new AnimationCurve();
     }
 
     public partial class Animator : Behaviour
     {
-        readonly Dictionary<string, object> _p = new Dictionary<string, object>();
-        public float speed = 1f;
-        public void SetBool(string name, bool value) => _p[name] = value;
-        public bool GetBool(string name) => _p.TryGetValue(name, out var v) && v is bool b && b;
-        public void SetFloat(string name, float value) => _p[name] = value;
-        public float GetFloat(string name) => _p.TryGetValue(name, out var v) && v is float f ? f : 0;
-        public void SetInteger(string name, int value) => _p[name] = value;
-        public int GetInteger(string name) => _p.TryGetValue(name, out var v) && v is int i ? i : 0;
-        public void SetTrigger(string name) => _p[name] = true;
-        public void ResetTrigger(string name) => _p.Remove(name);
+        readonly Dictionary<string, bool> _bools = new Dictionary<string, bool>();
+        public void SetBool(string name, bool value) => _bools[name] = value;
     }
 
-    public partial class Camera : Behaviour
-    {
-        public float fieldOfView = 60f, nearClipPlane = 0.3f, farClipPlane = 1000f, orthographicSize = 5f;
-        public int cullingMask = -1;
-        public bool orthographic;
-        public static Camera main => Object.Live(typeof(Camera), false).Cast<Camera>().FirstOrDefault(c => c.enabled && c.tag == "MainCamera");
-    }
+    public partial class Camera : Behaviour { }
 
-    public partial class Canvas : Behaviour
-    {
-        public RenderMode renderMode;
-        public Camera worldCamera;
-        public int sortingOrder;
-        public bool overrideSorting;
-        public float scaleFactor = 1f;
-    }
-    public partial class CanvasGroup : Behaviour
-    {
-        public float alpha = 1f;
-        public bool interactable = true, blocksRaycasts = true, ignoreParentGroups;
-    }
+    public partial class Canvas : Behaviour { public RenderMode renderMode; }
+    public partial class CanvasGroup : Behaviour { public float alpha = 1f; }
 }
 
 namespace UnityEngine.Audio
 {
     public partial class AudioMixerGroup : Object { }
-    public partial class AudioMixer : Object { }
 }

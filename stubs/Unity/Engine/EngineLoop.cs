@@ -19,26 +19,24 @@ namespace UnityEngine
     public sealed partial class WaitForEndOfFrame : YieldInstruction { }
     public sealed partial class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
 
+    // What the plug-in yields: null (next frame), WaitForSeconds and WaitForEndOfFrame.
     public sealed partial class Coroutine : YieldInstruction
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
         internal bool done, atEndOfFrame;
         internal int resumeFrame;
         internal float resumeTime;
-        internal Coroutine waitFor;
     }
 
     /// <summary>Stand-in-only driver of the player loop: time, Start/Update/LateUpdate, coroutines.</summary>
     public static partial class EngineLoop
     {
         static readonly List<Coroutine> Routines = new List<Coroutine>();
-        static readonly List<(Object obj, float at)> Pending = new List<(Object, float)>();
         static bool _inEndOfFrame;
 
         /// <summary>One frame: advances Time, runs Start (first time) and Update on every active+enabled
-        /// MonoBehaviour, steps coroutines, runs LateUpdate, then end-of-frame coroutines and timed destroys.</summary>
+        /// MonoBehaviour, steps coroutines, runs LateUpdate, then end-of-frame coroutines.</summary>
         public static void Frame(float deltaTime = 1f / 60f)
         {
             Time.frameCount++;
@@ -51,39 +49,31 @@ namespace UnityEngine
             foreach (var b in all) if (b.started && Runs(b)) Messages.Send(b, "LateUpdate");
             _inEndOfFrame = true;
             try { Step(true); } finally { _inEndOfFrame = false; }
-            foreach (var p in Pending.Where(p => p.at <= Time.time).ToList()) { Pending.Remove(p); Object.DestroyNow(p.obj); }
         }
         public static void Run(int frames, float deltaTime = 1f / 60f) { for (int i = 0; i < frames; i++) Frame(deltaTime); }
         public static void RunSeconds(float seconds, float deltaTime = 1f / 60f) => Run((int)Math.Ceiling(seconds / deltaTime - 1e-4), deltaTime);
 
         /// <summary>Destroys every game object, DontDestroyOnLoad ones included, except those flagged DontSave
-        /// (runtime prefabs and their holders, which belong to no scene); clears coroutines and timed destroys,
-        /// and keeps Time running, as Unity's clock does across scene loads. With destroyAll, DontSave objects
-        /// are destroyed too.</summary>
-        public static void Reset(bool destroyAll = false)
+        /// (runtime prefabs and their holders, which belong to no scene); clears coroutines and keeps Time
+        /// running, as Unity's clock does across scene loads.</summary>
+        public static void Reset()
         {
             const HideFlags keep = HideFlags.DontSaveInBuild | HideFlags.DontSaveInEditor;
             foreach (var go in GameObject.All.ToArray())
-                if (!go.destroyed && go.transform.parentT == null && (destroyAll || (go.hideFlags & keep) == 0)) go.DestroyTree();
-            Routines.Clear(); Pending.Clear();
+                if (!go.destroyed && go.transform.parentT == null && (go.hideFlags & keep) == 0) go.DestroyTree();
+            Routines.Clear();
             Time.deltaTime = 0;
             SceneManagement.SceneManager.ResetScenes();
         }
 
         static bool Runs(MonoBehaviour b) => !b.destroyed && b.enabled && b.gameObject != null && b.gameObject.activeInHierarchy;
-        internal static void DestroyLater(Object obj, float at) => Pending.Add((obj, at));
 
         internal static Coroutine Start(MonoBehaviour owner, IEnumerator routine)
         {
             var c = new Coroutine { owner = owner, routine = routine };
-            c.stack.Push(routine);
             Routines.Add(c);
             Advance(c);
             return c;
-        }
-        internal static void Stop(MonoBehaviour owner, Coroutine c, IEnumerator e)
-        {
-            foreach (var r in Routines.ToArray()) if (r.owner == owner && (r == c || (e != null && r.routine == e))) Finish(r);
         }
         internal static void StopAll(MonoBehaviour owner) { foreach (var r in Routines.ToArray()) if (ReferenceEquals(r.owner, owner)) Finish(r); }
         static void Finish(Coroutine c) { c.done = true; Routines.Remove(c); }
@@ -95,7 +85,7 @@ namespace UnityEngine
                 if (c.done) continue;
                 if (c.owner == null || !c.owner.gameObject.activeInHierarchy) { Finish(c); continue; }
                 if (c.atEndOfFrame != endOfFrame) continue;
-                if (endOfFrame ? Time.frameCount < c.resumeFrame : (Time.frameCount < c.resumeFrame || Time.time < c.resumeTime || (c.waitFor != null && !c.waitFor.done))) continue;
+                if (Time.frameCount < c.resumeFrame || (!endOfFrame && Time.time < c.resumeTime)) continue;
                 Advance(c);
             }
         }
@@ -103,24 +93,17 @@ namespace UnityEngine
         // Runs the coroutine until its next yield and records what it waits for.
         static void Advance(Coroutine c)
         {
-            c.atEndOfFrame = false; c.waitFor = null; c.resumeTime = 0;
-            while (c.stack.Count > 0)
+            c.atEndOfFrame = false; c.resumeTime = 0;
+            bool more;
+            try { more = c.routine.MoveNext(); }
+            catch (Exception ex) { Console.Error.WriteLine($"[Unity] Exception in coroutine on '{c.owner?.name}': {ex}"); Finish(c); return; }
+            if (!more) { Finish(c); return; }
+            switch (c.routine.Current)
             {
-                var top = c.stack.Peek();
-                bool more;
-                try { more = top.MoveNext(); }
-                catch (Exception ex) { Console.Error.WriteLine($"[Unity] Exception in coroutine on '{c.owner?.name}': {ex}"); Finish(c); return; }
-                if (!more) { c.stack.Pop(); continue; }
-                switch (top.Current)
-                {
-                    case IEnumerator nested: c.stack.Push(nested); continue;
-                    case Coroutine other: if (other.done) continue; c.waitFor = other; c.resumeFrame = Time.frameCount; return;
-                    case WaitForSeconds w: c.resumeTime = Time.time + w.seconds; c.resumeFrame = Time.frameCount + 1; return;
-                    case WaitForEndOfFrame _: c.atEndOfFrame = true; c.resumeFrame = _inEndOfFrame ? Time.frameCount + 1 : Time.frameCount; return;
-                    default: c.resumeFrame = Time.frameCount + 1; return;
-                }
+                case WaitForSeconds w: c.resumeTime = Time.time + w.seconds; c.resumeFrame = Time.frameCount + 1; return;
+                case WaitForEndOfFrame _: c.atEndOfFrame = true; c.resumeFrame = _inEndOfFrame ? Time.frameCount + 1 : Time.frameCount; return;
+                default: c.resumeFrame = Time.frameCount + 1; return;
             }
-            Finish(c);
         }
     }
 }

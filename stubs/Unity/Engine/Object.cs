@@ -7,10 +7,9 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    [Flags] public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
-    public enum FindObjectsSortMode { None, InstanceID }
-    public enum FindObjectsInactive { Exclude, Include }
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
+    [Flags] public enum HideFlags { None = 0, DontSaveInEditor = 4, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, HideAndDontSave = 61 }
+    public enum FindObjectsSortMode { None }
+    public enum PrimitiveType { Cube = 3 }
 
     public partial class Object
     {
@@ -26,24 +25,18 @@ namespace UnityEngine
         static bool Dead(Object o) => ReferenceEquals(o, null) || o.destroyed;
         public static bool operator ==(Object a, Object b) { bool an = Dead(a), bn = Dead(b); return an || bn ? an && bn : ReferenceEquals(a, b); }
         public static bool operator !=(Object a, Object b) => !(a == b);
-        public static implicit operator bool(Object o) => !Dead(o);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && Dead(this);
         public override int GetHashCode() => _id;
         public override string ToString() => $"{name} ({GetType().FullName})";
 
-        internal virtual Object CloneAsset() => MemberwiseCloneWithId();
-
-        public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, true, null, null);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
         public static T Instantiate<T>(T original, Transform parent, bool instantiateInWorldSpace) where T : Object => (T)Clone(original, parent, instantiateInWorldSpace, null, null);
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
 
         static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
         {
             if (Dead(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            GameObject src = original is GameObject g ? g : original is Component c ? c.gameObject : null;
-            if (src == null) { var copy = original.CloneAsset(); copy._name = original.name + "(Clone)"; return copy; }
+            // Only game objects and components are copied here (nothing instantiates assets).
+            GameObject src = original is GameObject g ? g : original is Component c ? c.gameObject : throw new NotSupportedException("Instantiate of an asset");
             var map = new Dictionary<Object, Object>();
             var root = CopyTree(src, map);
             // References into the copied hierarchy point to the copies, as Unity's serializer remaps them.
@@ -56,7 +49,7 @@ namespace UnityEngine
                 rt.localPosition = pos ?? st.position; rt.localRotation = rot ?? st.rotation;
                 if (parent != null) rt.SetParent(parent, true);
             }
-            root.name = src.name + "(Clone)"; root.persistent = false; root.sceneHandle = SceneManagement.SceneManager.ActiveHandle;
+            root.name = src.name + "(Clone)";
             foreach (var go in map.Values.OfType<GameObject>().ToList())
                 foreach (var comp in go.comps.ToList()) GameObject.Wake(comp);
             return original is GameObject ? root : map[original];
@@ -109,10 +102,7 @@ namespace UnityEngine
                 }
         }
 
-        public static void Destroy(Object obj) => DestroyNow(obj);
-        public static void Destroy(Object obj, float t) { if (t <= 0) DestroyNow(obj); else EngineLoop.DestroyLater(obj, Time.time + t); }
-        public static void DestroyImmediate(Object obj) => DestroyNow(obj);
-        internal static void DestroyNow(Object obj)
+        public static void Destroy(Object obj)
         {
             if (Dead(obj)) return;
             if (obj is GameObject go) go.DestroyTree();
@@ -121,11 +111,8 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target is GameObject g ? g : (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.persistent = true;
-        }
+        // No scene is unloaded here (EngineLoop.Reset destroys these too), so there is nothing to keep.
+        public static void DontDestroyOnLoad(Object target) { }
 
         // Live objects: components and game objects of the registry, plus ScriptableObjects; objects flagged
         // DontSave (prefabs) are left out, as Unity's Find functions do.
@@ -144,11 +131,8 @@ namespace UnityEngine
         }
 
         public static T FindObjectOfType<T>() where T : Object => (T)Live(typeof(T), false).FirstOrDefault();
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)Live(typeof(T), includeInactive).FirstOrDefault();
         public static T[] FindObjectsOfType<T>() where T : Object => Live(typeof(T), false).Cast<T>().ToArray();
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => Live(typeof(T), includeInactive).Cast<T>().ToArray();
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>();
-        public static T[] FindObjectsByType<T>(FindObjectsInactive inactive, FindObjectsSortMode sortMode) where T : Object => FindObjectsOfType<T>(inactive == FindObjectsInactive.Include);
     }
 
     public partial class GameObject : Object
@@ -156,13 +140,10 @@ namespace UnityEngine
         internal static readonly List<GameObject> All = new List<GameObject>();
         internal List<Component> comps = new List<Component>();
         internal Transform transformT;
-        internal bool persistent;
         bool _active = true;
         public int layer;
         public string tag = "Untagged";
-        internal int sceneHandle = SceneManagement.SceneManager.ActiveHandle;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, Type.EmptyTypes) { }
         public GameObject(string name, params Type[] components)
         {
@@ -176,10 +157,8 @@ namespace UnityEngine
         internal static void Register(GameObject go) => All.Add(go);
 
         public Transform transform => transformT;
-        public GameObject gameObject => this;
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && !destroyed && (transformT.parentT == null || transformT.parentT.gameObject.activeInHierarchy);
-        public SceneManagement.Scene scene { get { var r = transform.root.gameObject; return r.persistent ? new SceneManagement.Scene(-1, "DontDestroyOnLoad") : SceneManagement.SceneManager.Scenes.Find(s => s.handle == r.sceneHandle); } }
         public void SetActive(bool value) { if (_active != value) ChangeActivity(this, () => _active = value); }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -227,12 +206,10 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public static GameObject Find(string name) => All.FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
-
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
-            var mesh = Mesh.Primitive(type);
+            var mesh = Mesh.Cube; // the only primitive the plug-in makes
             go.AddComponent<MeshFilter>().sharedMesh = mesh;
             go.AddComponent<MeshRenderer>().sharedMaterial = Material.DefaultMaterial;
             go.AddComponent<BoxCollider>().size = mesh.bounds.size;
@@ -280,9 +257,7 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject?.transform;
         public override string name { get => gameObject != null ? gameObject.name : base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T GetComponentInChildren<T>(bool includeInactive = false) => gameObject.GetComponentInChildren<T>(includeInactive);
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -315,9 +290,6 @@ namespace UnityEngine
             if (!gameObject.activeInHierarchy) { Debug.LogError($"Coroutine couldn't be started because the the game object '{name}' is inactive!"); return null; }
             return EngineLoop.Start(this, routine);
         }
-        public void StopCoroutine(Coroutine routine) => EngineLoop.Stop(this, routine, null);
-        public void StopCoroutine(IEnumerator routine) => EngineLoop.Stop(this, null, routine);
-        public void StopAllCoroutines() => EngineLoop.StopAll(this);
     }
 
     public partial class ScriptableObject : Object
@@ -331,7 +303,6 @@ namespace UnityEngine
             Messages.Send(so, "Awake"); Messages.Send(so, "OnEnable");
             return so;
         }
-        internal override Object CloneAsset() { var o = (ScriptableObject)MemberwiseCloneWithId(); All.Add(o); return o; }
     }
 
     // Unity messages found by reflection on the runtime type and its bases, any access level, no parameters.
@@ -353,12 +324,7 @@ namespace UnityEngine
         {
             var m = Find(target.GetType(), name);
             if (m == null) return;
-            try
-            {
-                var r = m.Invoke(target, null);
-                // A Start declared as IEnumerator runs as a coroutine, as in Unity.
-                if (r is IEnumerator e && target is MonoBehaviour b && b.gameObject.activeInHierarchy) EngineLoop.Start(b, e);
-            }
+            try { m.Invoke(target, null); }
             catch (TargetInvocationException ex) { Console.Error.WriteLine($"[Unity] Exception in {target.GetType().Name}.{name} on '{target.name}': {ex.InnerException}"); }
         }
     }

@@ -1,11 +1,10 @@
 // Stand-in for UnityEngine.Transform and RectTransform (Unity engine): TRS through the parent chain.
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
 namespace UnityEngine
 {
-    public partial class Transform : Component, IEnumerable
+    public partial class Transform : Component
     {
         internal Transform parentT;
         internal List<Transform> children = new List<Transform>();
@@ -18,30 +17,17 @@ namespace UnityEngine
         public Vector3 localScale { get => _ls; set => _ls = value; }
         public Vector3 position { get => parentT == null ? _lp : parentT.TransformPoint(_lp); set => _lp = parentT == null ? value : parentT.InverseTransformPoint(value); }
         public Quaternion rotation { get => parentT == null ? _lr : parentT.rotation * _lr; set => _lr = parentT == null ? value : Quaternion.Inverse(parentT.rotation) * value; }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         public Vector3 lossyScale => parentT == null ? _ls : Vector3.Scale(parentT.lossyScale, _ls);
-        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
-        public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-        public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
+        public Vector3 forward => rotation * Vector3.forward;
 
         public Vector3 TransformPoint(Vector3 p) { var v = _lp + _lr * Vector3.Scale(_ls, p); return parentT == null ? v : parentT.TransformPoint(v); }
         public Vector3 InverseTransformPoint(Vector3 p) { var v = parentT == null ? p : parentT.InverseTransformPoint(p); return Div(Quaternion.Inverse(_lr) * (v - _lp), _ls); }
         static Vector3 Div(Vector3 a, Vector3 b) => new Vector3(b.x == 0 ? 0 : a.x / b.x, b.y == 0 ? 0 : a.y / b.y, b.z == 0 ? 0 : a.z / b.z);
 
-        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-        public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d != Vector3.zero) rotation = Quaternion.LookRotation(d, worldUp); }
-
-        public Transform parent { get => parentT; set => SetParent(value, true); }
+        public Transform parent => parentT;
         public Transform root { get { var t = this; while (t.parentT != null) t = t.parentT; return t; } }
-        public int childCount => children.Count;
-        public Transform GetChild(int index) => children[index];
         public bool IsChildOf(Transform p) { for (var t = this; t != null; t = t.parentT) if (t == p) return true; return false; }
-        public void SetSiblingIndex(int i) { if (parentT == null) return; var l = parentT.children; l.Remove(this); l.Insert(Mathf.Clamp(i, 0, l.Count), this); }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
+        public void SetAsFirstSibling() { if (parentT == null) return; parentT.children.Remove(this); parentT.children.Insert(0, this); }
 
         // Direct child by name, or a "a/b/c" path of children.
         public Transform Find(string n)
@@ -51,7 +37,6 @@ namespace UnityEngine
             return t;
         }
 
-        public void SetParent(Transform p) => SetParent(p, true);
         public void SetParent(Transform p, bool worldPositionStays)
         {
             if (ReferenceEquals(p, null) || p.destroyed) p = null;
@@ -64,7 +49,6 @@ namespace UnityEngine
                 parentT = p;
                 p?.children.Add(this);
             });
-            if (p == null) gameObject.sceneHandle = SceneManagement.SceneManager.ActiveHandle;
             if (worldPositionStays) { position = wp; rotation = wr; localScale = p == null ? ws : Div(ws, p.lossyScale); }
         }
 

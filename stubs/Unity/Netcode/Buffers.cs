@@ -5,7 +5,7 @@ using Unity.Collections;
 
 namespace Unity.Collections
 {
-    public enum Allocator { Invalid = 0, None = 1, Temp = 2, TempJob = 3, Persistent = 4 }
+    public enum Allocator { Temp = 2 }
 }
 
 namespace Unity.Netcode
@@ -16,32 +16,25 @@ namespace Unity.Netcode
         public static readonly int Value = MemoryMarshal.AsBytes(new T[1].AsSpan()).Length;
     }
 
-    /// <summary>Growing byte buffer with the library's limits: writes past MaxCapacity throw OverflowException.</summary>
+    /// <summary>Growing byte buffer with the library's limits: writes past the maximum size (maxSize, else size) throw OverflowException.</summary>
     public partial class FastBufferWriter : IDisposable
     {
         private byte[] _buffer;
         public int Position { get; set; }
         public int Length { get; private set; }
-        public int Capacity => _buffer.Length;
-        public int MaxCapacity { get; }
+        private readonly int _maxCapacity;
 
         public FastBufferWriter(int size, Allocator allocator, int maxSize = -1)
         {
             _buffer = new byte[Math.Max(0, size)];
-            MaxCapacity = maxSize < size ? size : maxSize;
-        }
-
-        public bool TryBeginWrite(int bytes)
-        {
-            int needed = Position + bytes;
-            if (needed > MaxCapacity) return false;
-            if (needed > _buffer.Length) Array.Resize(ref _buffer, Math.Min(MaxCapacity, Math.Max(needed, _buffer.Length * 2)));
-            return true;
+            _maxCapacity = maxSize < size ? size : maxSize;
         }
 
         private Span<byte> Take(int bytes)
         {
-            if (!TryBeginWrite(bytes)) throw new OverflowException("Writing past the end of the buffer");
+            int needed = Position + bytes;
+            if (needed > _maxCapacity) throw new OverflowException("Writing past the end of the buffer");
+            if (needed > _buffer.Length) Array.Resize(ref _buffer, Math.Min(_maxCapacity, Math.Max(needed, _buffer.Length * 2)));
             var span = new Span<byte>(_buffer, Position, bytes);
             Position += bytes;
             Length = Math.Max(Length, Position);
@@ -76,9 +69,6 @@ namespace Unity.Netcode
             Length = length < 0 ? buffer.Length - offset : length;
             _buffer = new ReadOnlySpan<byte>(buffer, offset, Length).ToArray();
         }
-
-        public FastBufferReader(FastBufferWriter writer, Allocator copyAllocator, int length = -1, int offset = 0)
-            : this(writer.ToArray(), copyAllocator, length, offset) { }
 
         private ReadOnlySpan<byte> Take(int bytes)
         {

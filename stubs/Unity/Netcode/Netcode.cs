@@ -5,12 +5,7 @@ using UnityEngine;
 
 namespace Unity.Netcode;
 
-public enum NetworkDelivery { Unreliable, UnreliableSequenced, Reliable, ReliableSequenced, ReliableFragmentedSequenced }
-
-[AttributeUsage(AttributeTargets.Method)]
-public partial class RpcAttribute : Attribute { public bool RequireOwnership = true; }
-public partial class ServerRpcAttribute : RpcAttribute { }
-public partial class ClientRpcAttribute : RpcAttribute { }
+public enum NetworkDelivery { ReliableSequenced = 3 }
 
 /// <summary>The session: one process is the host (client id 0) or one client (id 1).</summary>
 public partial class NetworkManager : MonoBehaviour
@@ -24,10 +19,8 @@ public partial class NetworkManager : MonoBehaviour
     public bool IsListening { get; private set; }
     public ulong LocalClientId { get; private set; }
     private readonly List<ulong> _clients = new List<ulong>();
-    public IReadOnlyList<ulong> ConnectedClientsIds => _clients;
     public CustomMessagingManager CustomMessagingManager { get; private set; }
 
-    public event Action OnServerStarted;
     public event Action OnClientStarted;
     public event Action<bool> OnServerStopped;
     public event Action<bool> OnClientStopped;
@@ -53,7 +46,6 @@ public partial class NetworkManager : MonoBehaviour
         LocalClientId = ServerClientId;
         _clients.Clear();
         _clients.Add(ServerClientId);
-        OnServerStarted?.Invoke();
         OnClientStarted?.Invoke();
         OnClientConnectedCallback?.Invoke(ServerClientId);
         return true;
@@ -99,37 +91,30 @@ public partial class CustomMessagingManager
 
     private readonly NetworkManager _manager;
     private readonly Dictionary<string, HandleNamedMessageDelegate> _handlers = new Dictionary<string, HandleNamedMessageDelegate>();
-    /// <summary>Stand-in only: every message sent (target null = all).</summary>
-    public readonly List<(string Name, ulong? Target, byte[] Data)> Sent = new List<(string, ulong?, byte[])>();
 
     public CustomMessagingManager(NetworkManager manager) => _manager = manager;
 
     internal void Clear() => _handlers.Clear();
 
     public void RegisterNamedMessageHandler(string name, HandleNamedMessageDelegate callback) => _handlers[name] = callback;
-    public void UnregisterNamedMessageHandler(string name) => _handlers.Remove(name);
 
     public void SendNamedMessage(string messageName, ulong clientId, FastBufferWriter messageStream,
         NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
     {
-        byte[] data = messageStream.ToArray();
-        Sent.Add((messageName, clientId, data));
         // Only the peer living in this process can receive it.
-        if (_manager.IsListening && clientId == _manager.LocalClientId) Receive(messageName, _manager.LocalClientId, data);
+        if (_manager.IsListening && clientId == _manager.LocalClientId) Receive(messageName, _manager.LocalClientId, messageStream.ToArray());
     }
 
     public void SendNamedMessageToAll(string messageName, FastBufferWriter messageStream,
         NetworkDelivery networkDelivery = NetworkDelivery.ReliableSequenced)
     {
         if (!_manager.IsServer) throw new InvalidOperationException("Clients may only send named messages to the server");
-        byte[] data = messageStream.ToArray();
-        Sent.Add((messageName, null, data));
         // The host is one of the clients, so it gets its own broadcast.
-        if (_manager.IsClient) Receive(messageName, _manager.LocalClientId, data);
+        if (_manager.IsClient) Receive(messageName, _manager.LocalClientId, messageStream.ToArray());
     }
 
-    /// <summary>Stand-in only (also used for loop-back): a message arriving from a peer.</summary>
-    public void Receive(string messageName, ulong senderClientId, byte[] data)
+    // A message arriving from a peer: here only the loop-back of this process's own sends.
+    private void Receive(string messageName, ulong senderClientId, byte[] data)
     {
         if (_handlers.TryGetValue(messageName, out var handler))
             using (var reader = new FastBufferReader(data, Unity.Collections.Allocator.Temp)) handler(senderClientId, reader);
@@ -142,18 +127,10 @@ public abstract partial class NetworkBehaviour : MonoBehaviour
     public enum __RpcExecStage { Send = 0, Execute = 1 }
     public __RpcExecStage __rpc_exec_stage;
 
-    public NetworkManager NetworkManager => NetworkManager.Singleton;
     public NetworkObject NetworkObject => GetComponentInParent<NetworkObject>();
-    public bool IsHost => NetworkManager.Singleton != null && NetworkManager.Singleton.IsHost;
     public bool IsServer => NetworkManager.Singleton != null && NetworkManager.Singleton.IsServer;
-    public bool IsClient => NetworkManager.Singleton != null && NetworkManager.Singleton.IsClient;
     public ulong OwnerClientId { get { var o = NetworkObject; return o != null ? o.OwnerClientId : NetworkManager.ServerClientId; } }
     public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.IsListening && NetworkManager.Singleton.LocalClientId == OwnerClientId;
-    public bool IsSpawned { get { var o = NetworkObject; return o != null && o.IsSpawned; } }
-    public ulong NetworkObjectId { get { var o = NetworkObject; return o != null ? o.NetworkObjectId : 0; } }
-
-    public virtual void OnNetworkSpawn() { }
-    public virtual void OnNetworkDespawn() { }
 
     /// <summary>Stand-in only, the generated RPC code: <c>if (!RpcStage(() => XServerRpc(a), toServer: true)) return;</c>
     /// True when the body runs now (execute stage, set back to send). On the host the call comes straight back
@@ -161,16 +138,11 @@ public abstract partial class NetworkBehaviour : MonoBehaviour
     protected bool RpcStage(Action resend, bool toServer)
     {
         if (__rpc_exec_stage == __RpcExecStage.Execute) { __rpc_exec_stage = __RpcExecStage.Send; return true; }
-        if (IsServer) ReceiveRpc(resend);
-        return false;
-    }
-
-    /// <summary>Stand-in only: runs an RPC call as its receiver does (execute stage), e.g. a ClientRpc from the host on a client.</summary>
-    public void ReceiveRpc(Action call)
-    {
+        if (!IsServer) return false;
         __rpc_exec_stage = __RpcExecStage.Execute;
-        try { call(); }
+        try { resend(); }
         finally { __rpc_exec_stage = __RpcExecStage.Send; }
+        return false;
     }
 }
 
@@ -178,25 +150,22 @@ public sealed partial class NetworkObject : MonoBehaviour
 {
     private static ulong _nextId = 1;
     // The library keeps this in its spawn manager.
-    public static readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
+    internal static readonly Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
 
     public ulong NetworkObjectId { get; private set; }
     public ulong OwnerClientId { get; private set; }
     public bool IsSpawned { get; private set; }
     public bool AutoObjectParentSync = true;
     public bool DontDestroyWithOwner;
-    public bool IsOwner => NetworkManager.Singleton != null && NetworkManager.Singleton.LocalClientId == OwnerClientId;
 
-    public void Spawn(bool destroyWithScene = false) => SpawnWithOwnership(NetworkManager.ServerClientId, destroyWithScene);
-
-    public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
+    // Spawned by the server, which owns it until ChangeOwnership.
+    public void Spawn(bool destroyWithScene = false)
     {
         if (IsSpawned) throw new InvalidOperationException("Object is already spawned");
         NetworkObjectId = _nextId++;
-        OwnerClientId = clientId;
+        OwnerClientId = NetworkManager.ServerClientId;
         IsSpawned = true;
         SpawnedObjects[NetworkObjectId] = this;
-        foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkSpawn();
     }
 
     public void ChangeOwnership(ulong newOwnerClientId) => OwnerClientId = newOwnerClientId;
@@ -205,7 +174,6 @@ public sealed partial class NetworkObject : MonoBehaviour
     {
         if (!IsSpawned) return;
         Unregister();
-        foreach (var b in GetComponentsInChildren<NetworkBehaviour>()) b.OnNetworkDespawn();
         if (destroy) Destroy(gameObject);
     }
 
@@ -220,7 +188,7 @@ public sealed partial class NetworkObject : MonoBehaviour
 
 public partial struct NetworkObjectReference
 {
-    public ulong NetworkObjectId { get; set; }
+    public ulong NetworkObjectId { get; }
 
     public NetworkObjectReference(NetworkObject networkObject)
     {
@@ -228,9 +196,6 @@ public partial struct NetworkObjectReference
         if (!networkObject.IsSpawned) throw new ArgumentException("NetworkObjectReference can only be created from spawned NetworkObjects.");
         NetworkObjectId = networkObject.NetworkObjectId;
     }
-
-    public NetworkObjectReference(GameObject gameObject)
-        : this(gameObject == null ? throw new ArgumentNullException(nameof(gameObject)) : gameObject.GetComponent<NetworkObject>()) { }
 
     public bool TryGet(out NetworkObject networkObject, NetworkManager networkManager = null)
     {
@@ -240,7 +205,6 @@ public partial struct NetworkObjectReference
     }
 
     public static implicit operator NetworkObjectReference(NetworkObject networkObject) => new NetworkObjectReference(networkObject);
-    public static implicit operator NetworkObjectReference(GameObject gameObject) => new NetworkObjectReference(gameObject);
     public static implicit operator NetworkObject(NetworkObjectReference reference)
         => reference.TryGet(out var o) ? o : throw new InvalidOperationException("NetworkObject not found: " + reference.NetworkObjectId);
     public static implicit operator GameObject(NetworkObjectReference reference) => ((NetworkObject)reference).gameObject;

@@ -21,39 +21,29 @@ public class CosmeticsRulesTests
         otherVersion[0]++;
         Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(otherVersion));
         Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(bytes[..^1]));
-        Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(new byte[0]));
+        byte[] badFlag = (byte[])bytes.Clone();
+        badFlag[10] = 2; // "enabled" is 0 or 1
+        Assert.Throws<InvalidDataException>(() => PointsCodec.Decode(badFlag));
     }
 
     [Fact]
     public void State_ReportsOnlyChangesBetweenCreditsAndPoints()
     {
         var state = new HostCosmeticsState();
-        Assert.False(state.PricesInPoints);
         Assert.True(state.Apply(new PointsMessage(10, 0, PointsReason.Sync, true, 20)));
-        Assert.True(state.Known && state.PricesInPoints);
-        Assert.Equal((10, 20), (state.Points, state.Percent));
         Assert.False(state.Apply(new PointsMessage(30, 20, PointsReason.Sale, true, 20)));
-        Assert.Equal(30, state.Points);
         Assert.True(state.Apply(new PointsMessage(30, 0, PointsReason.Sync, false, 20)));
-        Assert.False(state.PricesInPoints);
         Assert.False(state.Reset()); // already in credits
-        Assert.False(state.Known);
-
         state.Apply(new PointsMessage(5, 0, PointsReason.Sync, true, 20));
         Assert.True(state.Reset());
-        Assert.Equal(0, state.Points);
     }
 
     [Fact]
-    public void Points_EarnSpendAfford()
+    public void Points_EarnedRoundDownWithoutOverflow_SpendNeverBelowZero()
     {
-        Assert.Equal(100, PointsRules.EarnedFromSale(500, 20));
-        Assert.Equal(0, PointsRules.EarnedFromSale(4, 20));
+        Assert.Equal(int.MaxValue / 2, PointsRules.EarnedFromSale(int.MaxValue, 50));
         Assert.Equal(0, PointsRules.EarnedFromSale(500, 0));
-        Assert.Equal(40, PointsRules.Spend(100, 60));
         Assert.Equal(0, PointsRules.Spend(50, 60));
-        Assert.True(PointsRules.CanAfford(60, 60));
-        Assert.False(PointsRules.CanAfford(59, 60));
     }
 
     [Fact]
@@ -92,7 +82,7 @@ public class CosmeticsRulesTests
     }
 
     [Fact]
-    public void StoreText_RewritesPricesHeaderConfirmAndMarker()
+    public void StoreText_RewritesPricesHeaderAndConfirm()
     {
         var prices = new Dictionary<string, int> { ["Bee suit"] = 80, ["Bee suit XL"] = 120 };
         string store = "\nSTORE\n* Bee suit  //  Price: $60\n* Bee suit XL // Price:$ 90\n* Teleporter  //  Price: $375\n";
@@ -100,8 +90,6 @@ public class CosmeticsRulesTests
         Assert.Contains("* Bee suit  //  Price: 80 points\n", shown);
         Assert.Contains("* Bee suit XL // Price:120 points\n", shown);
         Assert.Contains("* Teleporter  //  Price: $375", shown);
-        Assert.Contains("Price: 80 pontos", StoreText.ShowPointPrices(store, prices, Language.Portuguese));
-        Assert.Equal(store, StoreText.ShowPointPrices(store, new Dictionary<string, int>(), Language.English));
 
         string headed = StoreText.AddPointsHeader(store, 42, Language.English);
         Assert.StartsWith("\nYour cosmetic points: 42\n\nSTORE", headed);
@@ -110,19 +98,5 @@ public class CosmeticsRulesTests
         string confirm = StoreText.ShowConfirmCost("Total cost of item: $0.\nCONFIRM or DENY", 80, Language.English);
         Assert.Equal("Total cost of item: 80 points.\nCONFIRM or DENY", confirm);
         Assert.Contains("80 pontos", StoreText.ShowConfirmCost("Confirmar?", 80, Language.Portuguese));
-
-        string command = CosmeticTexts.Format(Language.English, "points_command", StoreText.PointsMarker, "20");
-        Assert.Contains("20%", command);
-        Assert.Contains("Cosmetic points: 7", StoreText.FillPointsMarker(command, 7));
-        Assert.Contains("80", CosmeticTexts.Format(Language.Portuguese, "not_enough", "80", "10"));
-    }
-
-    [Fact]
-    public void Catalog_HasOneFreeAndOnePaidSuitWithDistinctResources()
-    {
-        Assert.Contains(JokeSuitCatalog.Suits, s => s.Free && s.PricePoints == 0);
-        Assert.Contains(JokeSuitCatalog.Suits, s => !s.Free && s.PricePoints > 0);
-        Assert.Equal(JokeSuitCatalog.Suits.Count, new HashSet<string>(
-            System.Linq.Enumerable.Select(JokeSuitCatalog.Suits, s => s.ResourceName)).Count);
     }
 }

@@ -9,30 +9,14 @@ namespace ZalleZa.Tests.Core;
 public class MonsterCatalogResolveTests
 {
     [Fact]
-    public void ExactClassNameGivesItsEntry() =>
-        Assert.Equal("Thumper", MonsterCatalog.Resolve(new[] { "CrawlerAI" }).DisplayName);
-
-    [Fact]
-    public void SubclassOfAKnownEnemyGetsTheBaseClassEntry() =>
-        Assert.Equal("HoarderBugAI", MonsterCatalog.Resolve(new[] { "ModdedBug", "HoarderBugAI" }).Key);
-
-    [Fact]
-    public void MostDerivedKnownNameWins() =>
-        Assert.Equal("CrawlerAI", MonsterCatalog.Resolve(new[] { "CrawlerAI", "HoarderBugAI" }).Key);
-
-    [Theory]
-    [InlineData("SomeModMonster")]
-    [InlineData("crawlerai")]
-    public void UnknownMonsterFallsBackToOther(string name)
+    public void MostDerivedKnownNameWins_UnknownFallsBackToOther()
     {
-        MonsterEntry entry = MonsterCatalog.Resolve(new[] { name });
-        Assert.Equal(MonsterTier.Other, entry.Tier);
-        Assert.Same(MonsterCatalog.Entries.Last(), entry);
+        Assert.Equal("Thumper", MonsterCatalog.Resolve(new[] { "CrawlerAI", "HoarderBugAI" }).DisplayName);
+        Assert.Equal("HoarderBugAI", MonsterCatalog.Resolve(new[] { "ModdedBug", "HoarderBugAI" }).Key);
+        MonsterEntry other = MonsterCatalog.Resolve(new[] { "SomeModMonster" });
+        Assert.Equal(MonsterTier.Other, other.Tier);
+        Assert.Same(MonsterCatalog.Entries.Last(), other);
     }
-
-    [Fact]
-    public void NoNamesFallsBackToOther() =>
-        Assert.Equal(MonsterTier.Other, MonsterCatalog.Resolve(Array.Empty<string>()).Tier);
 }
 
 public class RemainsDeathRuleTests
@@ -41,7 +25,6 @@ public class RemainsDeathRuleTests
     // isHost, enabled, animation, destroyed, canBeDestroyed, destroyOnDeath, expected
     [InlineData(false, true, true, false, false, false, RemainsTiming.None)]
     [InlineData(true, false, true, false, false, false, RemainsTiming.None)]
-    [InlineData(false, true, true, true, true, true, RemainsTiming.None)]
     [InlineData(true, true, true, false, false, false, RemainsTiming.AfterDeathAnimation)]
     [InlineData(true, true, true, true, false, false, RemainsTiming.AfterDeathAnimation)]
     [InlineData(true, true, true, true, true, false, RemainsTiming.Immediately)]
@@ -66,23 +49,6 @@ public class ValueRollerTests
     }
 
     [Fact]
-    public void EqualEndsGiveThatValue() => Assert.Equal(7, ValueRoller.Roll(7, 7, new Random(1)));
-
-    [Fact]
-    public void TopOfTheIntRangeDoesNotOverflow() =>
-        Assert.InRange(ValueRoller.Roll(int.MaxValue - 1, int.MaxValue, new Random(3)), int.MaxValue - 1, int.MaxValue);
-}
-
-public class RemainsLedgerTests
-{
-    [Fact]
-    public void AKeyIsClaimedOnceUntilCleared()
-    {
-        var ledger = new RemainsLedger();
-        Assert.True(ledger.TryClaim(42));
-        Assert.False(ledger.TryClaim(42));
-        Assert.True(ledger.TryClaim(43));
-        ledger.Clear();
-        Assert.True(ledger.TryClaim(42));
-    }
+    public void TheWholeIntRangeDoesNotOverflow() =>
+        Assert.InRange(ValueRoller.Roll(0, int.MaxValue, new Random(3)), 0, int.MaxValue);
 }

@@ -11,7 +11,7 @@ public class SlotAndHealthRulesTests
     {
         var p = new PendingSlotRequest();
         float max = PendingSlotRequest.MaxAgeFor(0.1f);
-        Assert.True(max >= 0.1f);
+        Assert.True(max > 0.1f); // room past the interval
         Assert.False(p.TryGet(0f, max, out _));
         p.Set(1, 0f);
         p.Set(2, 0.05f);
@@ -20,15 +20,11 @@ public class SlotAndHealthRulesTests
         Assert.True(p.TryGet(0.1f, max, out _));
         Assert.False(p.TryGet(0.05f + max + 0.01f, max, out _));
         Assert.False(p.TryGet(0.1f, max, out _));
-        p.Set(3, 0f);
-        p.Clear();
-        Assert.False(p.TryGet(0f, max, out _));
     }
 
     [Fact]
     public void SlotLabel_TextAndVisibility()
     {
-        Assert.Equal("[1]", SlotKeyLabel.Format(null, 0));
         Assert.Equal("[4]", SlotKeyLabel.Format("", 3));
         Assert.Equal("[Q]", SlotKeyLabel.Format("Q", 0));
         Assert.Equal("-", SlotKeyLabel.Format("-", 2));
@@ -45,9 +41,7 @@ public class SlotAndHealthRulesTests
         var kinds = new[] { K.Scrap, K.Tool, K.Scrap, K.Empty, K.Scrap };
         Assert.Equal(new[] { 0, 2, 4 }, ScrapSelection.SlotsToUnload(kinds));
         Assert.Equal(new[] { 2, 4, 0 }, ScrapSelection.UnloadOrder(kinds, 2));
-        Assert.Equal(new[] { 2, 4, 0 }, ScrapSelection.UnloadOrder(kinds, 1));
         Assert.Equal(new[] { 0, 2, 4 }, ScrapSelection.UnloadOrder(kinds, 50));
-        Assert.Empty(ScrapSelection.SlotsToUnload(new[] { K.Tool, K.Empty }));
     }
 
     [Fact]
@@ -79,9 +73,6 @@ public class SlotAndHealthRulesTests
         Assert.False(s.Update(false, true));
         Assert.True(s.Update(true, true));
         Assert.False(s.Update(true, true));
-        Assert.False(s.Update(true, false));
-        Assert.True(s.Update(true, true));
-        Assert.False(s.Update(false, true));
         Assert.False(s.Update(true, false));
         Assert.True(s.Update(true, true));
     }

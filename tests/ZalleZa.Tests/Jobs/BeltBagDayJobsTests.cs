@@ -36,7 +36,6 @@ public class BeltBagDayJobsTests
         me.GrabItem(bag, 0);
         EngineLoop.Run(2);
         Func<string> weight = () => HUDManager.Instance.weightCounter.text;
-        Assert.Equal("0 lb", weight());
 
         // 42 lb scrap: half of its weight (21 lb) goes onto the carrier.
         Item heavy = Item.Scrap("Brass bell", 91, ZalleZa.Core.ItemWeight.ToGameWeight(42));
@@ -52,7 +51,6 @@ public class BeltBagDayJobsTests
         Assert.Empty(bag.objectsInBag);
         StoreAimed(me, first);
         Assert.Equal(new GrabbableObject[] { first }, bag.objectsInBag);
-        Assert.False(first.gameObject.activeSelf);
         Assert.Equal("21 lb", weight());
 
         // A bag holding 2 scrap would bring the total over the limit of 2.

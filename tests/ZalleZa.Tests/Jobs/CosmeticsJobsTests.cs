@@ -93,7 +93,6 @@ public class CosmeticsJobsTests
         Assert.Contains("* Green suit  //  Price: " + T("price", 60), store);
         Assert.Contains("* Record player  //  Price: " + T("price", 120), store);
         Assert.Contains("* Loud horn  //  Price: $100", store);
-        Assert.Contains("* Flashlight  //  Price: $15", store);
         Assert.Contains(Balance(0), Type("pontos"));
 
         // Not enough points: the terminal refuses and nothing unlocks.

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -13,8 +12,7 @@ namespace ZalleZa.Tests.Jobs;
 /// A start of its own: runs a static method of this test assembly in a new load context holding fresh copies
 /// of the plug-in, the stand-ins and these tests, so its loader, game and plug-in statics and its Harmony
 /// patches stay apart from the fixture's start. Harmony itself is shared (a second copy fails in its IL
-/// generator); it finds patch methods and types by module id and by name, so each copy gets a module id of
-/// its own and Harmony's name caches are emptied around the run.
+/// generator); it finds patch methods by module id, so each copy gets a module id of its own.
 public sealed class IsolatedStart : AssemblyLoadContext
 {
     private static readonly string Folder = Path.GetDirectoryName(typeof(IsolatedStart).Assembly.Location)!;
@@ -36,19 +34,11 @@ public sealed class IsolatedStart : AssemblyLoadContext
         var cultures = (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture);
         try
         {
-            ClearHarmonyCaches();
             Assembly tests = new IsolatedStart().LoadFromAssemblyName(typeof(IsolatedStart).Assembly.GetName());
             tests.GetType(type.FullName!)!.GetMethod(method, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)!
                 .Invoke(null, BindingFlags.DoNotWrapExceptions, null, args, null);
         }
-        finally { ClearHarmonyCaches(); (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = cultures; }
-    }
-
-    private static void ClearHarmonyCaches()
-    {
-        Type helper = typeof(Harmony).Assembly.GetType("MonoMod.Utils.ReflectionHelper")!;
-        foreach (string cache in new[] { "AssemblyCache", "AssembliesCache", "ResolveReflectionCache" })
-            ((IDictionary)helper.GetField(cache, BindingFlags.Static | BindingFlags.NonPublic)!.GetValue(null)!).Clear();
+        finally { (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture) = cultures; }
     }
 
     /// The classes whose patch methods this plug-in's Harmony applied to the game of the calling context.

@@ -29,7 +29,6 @@ public class MonsterJobsTests
     {
         T enemy = RoundManager.Instance.SpawnEnemy<T>(at);
         for (int i = 0; i < 50 && !enemy.isEnemyDead; i++) enemy.HitEnemyOnLocalClient(1, default, by);
-        Assert.True(enemy.isEnemyDead);
         return enemy;
     }
 

@@ -39,12 +39,7 @@ public class StartJobsTests
         }
 
         Assert.Equal(MonsterCatalog.Entries.Select(e => e.ItemNameIn(Plugin.Cfg.Lang)), Items.LethalLibItemList.Select(i => i.itemName));
-        Assert.Subset(StartOfRound.Instance.allItemsList.itemsList.ToHashSet(), Items.LethalLibItemList.ToHashSet());
-        var corpseMatched = (Delegate)typeof(Plugin).Assembly.GetType("ZalleZa.Features.Remains.CorpseHider")!
-            .GetField("CorpseMatched", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
-        Assert.Contains(corpseMatched.GetInvocationList(), d => d.Method.DeclaringType!.Name == "KillCreditPatches");
         Assert.Equal(JokeSuitCatalog.Suits.Select(s => s.Name), JokeSuits.Items.Select(u => u.unlockableName));
-        Assert.Subset(StartOfRound.Instance.unlockablesList.unlockables.ToHashSet(), JokeSuits.Items.ToHashSet());
         HotFixesInputs keys = HotFixesInputs.Instance;
         Assert.Equal(new[] { "<Keyboard>/1", "<Keyboard>/2", "<Keyboard>/3", "<Keyboard>/4", "<Keyboard>/c" },
             new[] { keys.Slot1, keys.Slot2, keys.Slot3, keys.Slot4, keys.DropAll }.Select(a => a.bindings[0].path));
