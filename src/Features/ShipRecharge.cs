@@ -22,6 +22,8 @@ internal static class ShipRecharge
     {
         public float LastSyncAt;
         public float LastSeenAt;
+        public int LastSent = -1;
+        public float Charge;
     }
 
     private static readonly Dictionary<int, Entry> Entries = new();
@@ -123,8 +125,11 @@ internal static class ShipRecharge
         entry.LastSeenAt = now;
 
         var battery = item.insertedBattery;
-        float charge = BatteryRecharge.Next(battery.charge, dt, secondsToFull);
-        battery.charge = charge;
+        // The sync sets the charge back to the whole percent it carried, here too, so the progress
+        // past that percent is kept in the entry. Any other charge was changed by the game.
+        float from = battery.charge == entry.LastSent / 100f ? entry.Charge : battery.charge;
+        float charge = BatteryRecharge.Next(from, dt, secondsToFull);
+        battery.charge = entry.Charge = charge;
         // Any charge above zero clears the empty flag.
         if (charge > 0f) battery.empty = false;
 
@@ -137,6 +142,7 @@ internal static class ShipRecharge
             // Sent as a whole percent. A charge of 0.456 goes out as 46, always kept within 0 to
             // 100.
             int charge100 = Mathf.Clamp(Mathf.RoundToInt(charge * 100f), 0, 100);
+            entry.LastSent = charge100;
             if (isServerRpc) item.SyncBatteryServerRpc(charge100);
             else item.SyncBatteryClientRpc(charge100);
         }

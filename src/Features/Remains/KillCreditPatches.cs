@@ -130,7 +130,7 @@ namespace ZalleZa.Features.Remains
             Scoreboard.Clear();
         }
 
-        private static void OnCorpseMatched(GrabbableObject box, EnemyAI corpse)
+        internal static void OnCorpseMatched(GrabbableObject box, EnemyAI corpse)
         {
             try
             {

@@ -75,7 +75,13 @@ namespace ZalleZa.Features.Remains
 
             if (timing == RemainsTiming.Immediately)
             {
-                Spawn(entry, enemy.transform.position, !enemy.isOutside);
+                GrabbableObject box = Spawn(entry, enemy.transform.position, !enemy.isOutside);
+                // No corpse is left for the box's Start to find, so the box and the enemy are
+                // handed to the kill credit here.
+                if (box != null)
+                {
+                    KillCreditPatches.OnCorpseMatched(box, enemy);
+                }
                 return;
             }
 
@@ -125,13 +131,13 @@ namespace ZalleZa.Features.Remains
             Spawn(entry, position, inFactory);
         }
 
-        private static void Spawn(MonsterEntry entry, Vector3 position, bool inFactory)
+        private static GrabbableObject Spawn(MonsterEntry entry, Vector3 position, bool inFactory)
         {
             RoundManager roundManager = RoundManager.Instance;
             if (roundManager == null)
             {
                 Plugin.Log.LogError("RoundManager ausente: restos de " + entry.DisplayName + " não criados.");
-                return;
+                return null;
             }
 
             Item item = RemainsItems.ItemFor(entry);
@@ -156,6 +162,7 @@ namespace ZalleZa.Features.Remains
 
             StartOnRoundManager(SyncValueLater(network, value),
                 $"valor de {item.itemName} (${value}) não sincronizado; os outros jogadores veem $0");
+            return grabbable;
         }
 
         private static IEnumerator SyncValueLater(NetworkObject remains, int value)

@@ -101,5 +101,14 @@ public class HealingShipJobsTests
         EngineLoop.RunSeconds(2.5f);
         Assert.Equal(1f, carried.insertedBattery.charge);
         Assert.Equal(1f, loose.insertedBattery.charge);
+
+        // A slow setting: each sync sets the charge back to its whole percent, and the progress
+        // below one percent a second still adds up.
+        Plugin.Cfg.ShipRechargeSecondsToFull.Value = 300f;
+        carried.insertedBattery = new Battery(false, 0.25f);
+        loose.insertedBattery = new Battery(false, 0.4f);
+        EngineLoop.RunSeconds(30f);
+        Assert.InRange(carried.insertedBattery.charge, 0.34f, 0.36f);
+        Assert.InRange(loose.insertedBattery.charge, 0.49f, 0.51f);
     }
 }

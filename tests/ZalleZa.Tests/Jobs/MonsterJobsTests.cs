@@ -117,6 +117,15 @@ public class MonsterJobsTests
         Assert.Equal("Value: $44" + (Plugin.Cfg.Lang == Language.English ? "\nKilled by " : "\nMorto por ") + "Bia",
             early.GetComponentInChildren<ScanNodeProperties>().subText);
 
+        // A monster destroyed with its death leaves no corpse: its box still names the last hitter.
+        CentipedeAI gone = RoundManager.Instance.SpawnEnemy<CentipedeAI>(new Vector3(0f, 0f, 9f));
+        gone.enemyType.destroyOnDeath = true;
+        gone.HitEnemyOnLocalClient(1, default, GameScene.AddPlayer("Marta"));
+        gone.HitEnemyOnLocalClient(1, default, GameScene.AddPlayer("Joao"));
+        EngineLoop.RunSeconds(1.5f);
+        GrabbableObject destroyed = Assert.Single(Boxes(Entry("CentipedeAI")));
+        Assert.Equal(RemainsScanText.Format(destroyed.scrapValue, "Joao", false, Plugin.Cfg.Lang), destroyed.GetComponentInChildren<ScanNodeProperties>().subText);
+
         // Option off: only the value.
         Plugin.Cfg.ShowKillerEnabled.Value = false;
         Slay<HoarderBugAI>(ana, new Vector3(5f, 0f, -5f));
