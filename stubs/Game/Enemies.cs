@@ -16,7 +16,6 @@ public partial class EnemyAI : NetworkBehaviour
     public EnemyType enemyType;
     public bool isEnemyDead, isOutside, overrideSettingEnemyMeshes;
     public int enemyHP = 3;
-    public NetworkObject thisNetworkObject;
 
     // The game's names and health for its enemy classes; outside ones live above ground.
     private static readonly Dictionary<string, (string name, int hp, bool outside)> Defaults = new Dictionary<string, (string, int, bool)>
@@ -34,7 +33,6 @@ public partial class EnemyAI : NetworkBehaviour
 
     public virtual void Awake()
     {
-        thisNetworkObject = GetComponent<NetworkObject>();
         Defaults.TryGetValue(GetType().Name, out var d);
         if (enemyType == null)
         {

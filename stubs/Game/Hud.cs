@@ -66,9 +66,9 @@ public partial class HUDManager : NetworkBehaviour
         itemOnlySlotIcon.enabled = false;
         RectTransform key = Ui("UtilitySlotKey", inventory);
         key.anchoredPosition = utility.anchoredPosition + new Vector2(0f, 34f);
-        utilitySlotKeyText = Text(key, "", 14f);
+        utilitySlotKeyText = Text(key, "");
 
-        weightCounter = Text(Ui("WeightCounter", canvas), "0 lb", 16f);
+        weightCounter = Text(Ui("WeightCounter", canvas), "0 lb");
         RectTransform health = Ui("SelfRed", canvas);
         health.sizeDelta = new Vector2(80f, 20f);
         selfRedCanvasGroup = health.gameObject.AddComponent<CanvasGroup>();
@@ -79,19 +79,19 @@ public partial class HUDManager : NetworkBehaviour
         for (int i = 0; i < scanElements.Length; i++)
         {
             RectTransform element = scanElements[i] = Ui("ScanElement" + i, scan);
-            Text(Ui("Header", element), "", 14f);
-            Text(Ui("SubText", element), "", 12f);
+            Text(Ui("Header", element), "");
+            Text(Ui("SubText", element), "");
             element.gameObject.SetActive(false);
         }
-        totalValueText = Text(Ui("TotalValue", scan), "$0", 16f);
+        totalValueText = Text(Ui("TotalValue", scan), "$0");
 
         RectTransform tips = Ui("TipsPanel", canvas);
-        tipsPanelHeader = Text(Ui("Header", tips), "", 16f);
-        tipsPanelBody = Text(Ui("Body", tips), "", 14f);
+        tipsPanelHeader = Text(Ui("Header", tips), "");
+        tipsPanelBody = Text(Ui("Body", tips), "");
         RectTransform control = Ui("ControlTips", canvas);
         controlTipLines = new TextMeshProUGUI[4];
-        for (int i = 0; i < controlTipLines.Length; i++) controlTipLines[i] = Text(Ui("Line" + i, control), "", 12f);
-        chatText = Text(Ui("ChatText", canvas), "", 12f);
+        for (int i = 0; i < controlTipLines.Length; i++) controlTipLines[i] = Text(Ui("Line" + i, control), "");
+        chatText = Text(Ui("ChatText", canvas), "");
         chatText.font = ScriptableObject.CreateInstance<TMP_FontAsset>();
     }
 
@@ -102,11 +102,10 @@ public partial class HUDManager : NetworkBehaviour
         return (RectTransform)go.transform;
     }
 
-    private static TextMeshProUGUI Text(RectTransform at, string text, float size)
+    private static TextMeshProUGUI Text(RectTransform at, string text)
     {
         var tmp = at.gameObject.AddComponent<TextMeshProUGUI>();
         tmp.text = text;
-        tmp.fontSize = size;
         return tmp;
     }
 

@@ -90,10 +90,9 @@ public partial class GrabbableObject : NetworkBehaviour
 {
     public Item itemProperties;
     public int scrapValue;
-    public bool grabbable = true, deactivated, isHeld, isPocketed, heldByPlayerOnServer, isHeldByEnemy, isBeingUsed;
+    public bool grabbable = true, deactivated, isHeld, isHeldByEnemy, isBeingUsed;
     public bool isInShipRoom, isInElevator, isInFactory = true;
     public PlayerControllerB playerHeldBy;
-    public Transform parentObject;
     public Battery insertedBattery;
     public MeshRenderer mainObjectRenderer;
 
@@ -121,7 +120,6 @@ public partial class GrabbableObject : NetworkBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void EquipItem()
     {
-        isPocketed = false;
         EnableItemMeshes(true);
         // The holder's HUD lists the item's control tips.
         if (playerHeldBy != null && HUDManager.Instance != null && GameNetworkManager.Instance != null
@@ -132,18 +130,13 @@ public partial class GrabbableObject : NetworkBehaviour
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void PocketItem()
     {
-        isPocketed = true;
         EnableItemMeshes(false);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual void DiscardItem()
     {
-        if (playerHeldBy != null)
-        {
-            playerHeldBy.IsInspectingItem = false;
-            playerHeldBy.activatingItem = false;
-        }
+        if (playerHeldBy != null) playerHeldBy.activatingItem = false;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]

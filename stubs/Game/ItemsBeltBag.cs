@@ -60,7 +60,6 @@ public partial class BeltBagItem : GrabbableObject
         tryingAddToBag = false;
         if (gObject == null || objectsInBag.Contains(gObject)) return;
         objectsInBag.Add(gObject);
-        gObject.parentObject = transform;
         gObject.transform.SetParent(transform, false);
         gObject.transform.localPosition = Vector3.zero;
         gObject.EnablePhysics(false);
@@ -78,7 +77,6 @@ public partial class BeltBagItem : GrabbableObject
         objectsInBag.RemoveAt(index);
         if (item == null) return null;
         item.transform.SetParent(null, true);
-        item.parentObject = null;
         item.gameObject.SetActive(true);
         item.EnablePhysics(true);
         item.EnableItemMeshes(true);
@@ -127,13 +125,6 @@ public partial class BeltBagInventoryUI : MonoBehaviour
             inventorySlots[i].enabled = item != null;
             inventorySlots[i].sprite = item != null && item.itemProperties != null ? item.itemProperties.itemIcon : null;
         }
-    }
-
-    /// <summary>Stand-in helper: opens the bag's menu for a player, as pressing use on the bag does.</summary>
-    public void OpenMenu(BeltBagItem beltBag, PlayerControllerB player)
-    {
-        beltBag.currentPlayerChecking = player;
-        FillSlots(beltBag);
     }
 
     public void CloseMenu()

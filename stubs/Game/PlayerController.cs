@@ -44,7 +44,7 @@ namespace GameNetcodeStuff
         public CauseOfDeath causeOfDeath;
 
         public bool isTypingChat, inTerminalMenu, inSpecialMenu, isGrabbingObjectAnimation, inSpecialInteractAnimation;
-        public bool throwingObject, activatingItem, jetpackControls, disablingJetpackControls, IsInspectingItem;
+        public bool throwingObject, activatingItem, jetpackControls, disablingJetpackControls;
         public QuickMenuManager quickMenuManager;
 
         public Animator playerBodyAnimator;
@@ -203,8 +203,6 @@ namespace GameNetcodeStuff
             if (slot == UtilitySlot) ItemOnlySlot = item; else ItemSlots[slot] = item;
             item.playerHeldBy = this;
             item.isHeld = true;
-            item.heldByPlayerOnServer = IsServer;
-            item.parentObject = localItemHolder;
             item.transform.SetParent(localItemHolder, false);
             item.transform.localPosition = Vector3.zero;
             item.EnablePhysics(false);
@@ -243,11 +241,10 @@ namespace GameNetcodeStuff
         private void Release(GrabbableObject item, Transform parent, Vector3 position)
         {
             item.transform.SetParent(parent, true);
-            item.parentObject = null;
             item.transform.position = parent == null ? new Vector3(position.x, transform.position.y, position.z) : position;
             item.EnablePhysics(true);
             item.EnableItemMeshes(true);
-            item.isHeld = item.isPocketed = item.heldByPlayerOnServer = false;
+            item.isHeld = false;
             item.isInShipRoom = isInHangarShipRoom;
             item.isInElevator = isInElevator;
             item.DiscardItem();

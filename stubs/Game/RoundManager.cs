@@ -70,7 +70,6 @@ public partial class RoundManager : NetworkBehaviour
         go.transform.position = position;
         var network = go.AddComponent<NetworkObject>();
         var enemy = (EnemyAI)go.AddComponent(enemyClass);
-        enemy.thisNetworkObject = network;
         network.Spawn(true);
         return enemy;
     }

@@ -39,11 +39,10 @@ public partial class StartOfRound : NetworkBehaviour
     public AllItemsList allItemsList;
     public UnlockablesList unlockablesList;
     public PlayerControllerB[] allPlayerScripts = Array.Empty<PlayerControllerB>();
-    public GameObject[] allPlayerObjects = Array.Empty<GameObject>();
     public PlayerControllerB localPlayerController;
     public bool localPlayerUsingController, inShipPhase = true, shipHasLanded, shipIsLeaving, allPlayersDead;
     public bool beganLoadingNewLevel, isChallengeFile;
-    public int connectedPlayersAmount, livingPlayers, gameStats_daysSpent, randomMapSeed;
+    public int gameStats_daysSpent, randomMapSeed;
     /// <summary>Seconds from ShipLeave until the ship is in orbit and the day ends.</summary>
     public float shipLeaveSeconds = 5f;
 
@@ -165,7 +164,6 @@ public partial class StartOfRound : NetworkBehaviour
         }
         var terminal = FindObjectOfType<Terminal>();
         if (terminal != null) terminal.groupCredits = Terminal.StartingCredits;
-        if (TimeOfDay.Instance != null) TimeOfDay.Instance.ResetQuota();
         gameStats_daysSpent = 0;
     }
 
@@ -187,11 +185,7 @@ public partial class StartOfRound : NetworkBehaviour
     public void BuyShipUnlockableClientRpc(int newGroupCreditsAmount, int unlockableID = -1)
     {
         var terminal = FindObjectOfType<Terminal>();
-        if (terminal != null)
-        {
-            terminal.groupCredits = newGroupCreditsAmount;
-            terminal.useCreditsCooldown = false;
-        }
+        if (terminal != null) terminal.groupCredits = newGroupCreditsAmount;
         // The host unlocks through UnlockShipObject; clients only mark it.
         if (!IsServer && unlockableID >= 0 && unlockableID < unlockablesList.unlockables.Count)
             unlockablesList.unlockables[unlockableID].hasBeenUnlockedByPlayer = true;

@@ -16,9 +16,7 @@ public partial class TimeOfDay : NetworkBehaviour
     public bool currentDayTimeStarted, timeHasStarted;
     /// <summary>The fraction of the day at which the ship leaves by itself.</summary>
     public float shipLeaveAutomaticallyTime = 0.998f;
-    public const int StartingQuota = 130;
     public int votesForShipToLeaveEarly;
-    public int profitQuota = StartingQuota, quotaFulfilled, daysUntilDeadline = 3;
     /// <summary>Game seconds between the host's clock syncs.</summary>
     public float syncInterval = 10f;
     private float _globalTimeAtStartOfDay, _lastSyncedTime;
@@ -27,7 +25,8 @@ public partial class TimeOfDay : NetworkBehaviour
     {
         Instance = this;
         totalTime = lengthOfHours * numberOfHours;
-        timeUntilDeadline = totalTime * daysUntilDeadline;
+        // The quota's deadline: three days away.
+        timeUntilDeadline = totalTime * 3;
     }
 
     /// <summary>The ship has landed: the day's clock runs from 0.</summary>
@@ -44,14 +43,6 @@ public partial class TimeOfDay : NetworkBehaviour
 
     /// <summary>The ship has left: the clock stops until the next landing.</summary>
     public void StopDay() => currentDayTimeStarted = timeHasStarted = false;
-
-    public void ResetQuota()
-    {
-        profitQuota = StartingQuota;
-        quotaFulfilled = 0;
-        daysUntilDeadline = 3;
-        timeUntilDeadline = totalTime * daysUntilDeadline;
-    }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void Update()

@@ -1,4 +1,4 @@
-// Stand-in for ES3 (Easy Save 3, the game's save library): values kept per save file on disk, one "key<TAB>value" line each; only what the plug-in and the game call.
+// Stand-in for ES3 (Easy Save 3, the game's save library): values kept per save file on disk, one "key<TAB>value" line each; only what the plug-in calls.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -29,10 +29,6 @@ public static partial class ES3
     public static T Load<T>(string key, string filePath, T defaultValue)
         => Read(filePath).TryGetValue(key, out string text) ? (T)Parse(text, typeof(T)) : defaultValue;
 
-    public static T Load<T>(string key, string filePath)
-        => Read(filePath).TryGetValue(key, out string text) ? (T)Parse(text, typeof(T))
-            : throw new KeyNotFoundException($"Key \"{key}\" was not found in file \"{filePath}\".");
-
     public static bool KeyExists(string key, string filePath) => Read(filePath).ContainsKey(key);
 
     private static Dictionary<string, string> Read(string filePath)
@@ -57,23 +53,7 @@ public static partial class ES3
         return sb.ToString();
     }
 
-    private static string Format(object value)
-    {
-        if (value is Array array) return string.Join(",", array.Cast<object>().Select(Format));
-        return Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
-    }
+    private static string Format(object value) => Convert.ToString(value, CultureInfo.InvariantCulture) ?? "";
 
-    private static object Parse(string text, Type type)
-    {
-        if (type.IsArray)
-        {
-            Type element = type.GetElementType();
-            string[] parts = text.Length == 0 ? Array.Empty<string>() : text.Split(',');
-            Array array = Array.CreateInstance(element, parts.Length);
-            for (int i = 0; i < parts.Length; i++) array.SetValue(Parse(parts[i], element), i);
-            return array;
-        }
-        if (type.IsEnum) return Enum.Parse(type, text);
-        return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-    }
+    private static object Parse(string text, Type type) => Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 }

@@ -53,8 +53,6 @@ public static class GameScene
         var round = StartOfRound.Instance;
         PlayerControllerB player = PlayerControllerB.Spawn(name, clientId);
         round.allPlayerScripts = round.allPlayerScripts.Append(player).ToArray();
-        round.allPlayerObjects = round.allPlayerObjects.Append(player.gameObject).ToArray();
-        round.connectedPlayersAmount = round.livingPlayers = round.allPlayerScripts.Length;
         return player;
     }
 

@@ -45,7 +45,6 @@ public partial class TerminalNodesList : ScriptableObject
 public partial class BuyableVehicle
 {
     public string vehicleDisplayName = "";
-    public int creditsWorth;
 }
 
 public partial class Terminal : NetworkBehaviour
@@ -58,13 +57,10 @@ public partial class Terminal : NetworkBehaviour
     public static event Action<Terminal> Awakened;
 
     public int groupCredits = StartingCredits;
-    public bool useCreditsCooldown;
     public TerminalNodesList terminalNodes;
     public Item[] buyableItemsList = Array.Empty<Item>();
     public BuyableVehicle[] buyableVehicles = Array.Empty<BuyableVehicle>();
-    public int[] itemSalesPercentages = Array.Empty<int>();
     public List<TerminalNode> ShipDecorSelection = new List<TerminalNode>();
-    public List<int> orderedItemsFromTerminal = new List<int>();
     public int totalCostOfItems, playerDefinedAmount = 1;
     public TerminalNode currentNode;
     public string currentText = "";
@@ -82,7 +78,6 @@ public partial class Terminal : NetworkBehaviour
         terminalNodes.specialNodes.AddRange(new[] { Node("Welcome", "Welcome to the FORTUNE-9 OS\n\nType \"Help\" for a list of commands.\n\n"), _parseError, _notEnoughCredits, _alreadyUnlocked, _cancelled });
 
         buyableItemsList = new[] { Item.Tool("Walkie-talkie", 100, 1f, true, 12), Item.Tool("Flashlight", 101, 1.05f, true, 15), Item.Tool("Shovel", 102, 1.08f, false, 30), Item.Tool("Pro-flashlight", 103, 1.05f, true, 25) };
-        itemSalesPercentages = Enumerable.Repeat(100, buyableItemsList.Length).ToArray();
 
         var store = Node("Store", "Welcome to the Company store. Use words BUY and INFO on any item.\nOrder tools in bulk by typing a number.\n----------------------------\n[buyableItemsList]\n\nSHIP UPGRADES:\n[unlockablesSelectionList]\n\nThe selection of ship decor rotates per-quota. Be sure to check back next week:\n------------------------------\n[ShipDecorSelection]\n\n");
         buyKeyword = Keyword("buy", verb: true);
@@ -275,19 +270,12 @@ public partial class Terminal : NetworkBehaviour
                 StartOfRound.Instance.BuyShipUnlockableServerRpc(node.shipUnlockableID, groupCredits);
             }
             else if (node.buyItemIndex >= 0)
-            {
                 groupCredits = Mathf.Clamp(groupCredits - totalCostOfItems, 0, 10000000);
-                for (int i = 0; i < playerDefinedAmount; i++) orderedItemsFromTerminal.Add(node.buyItemIndex);
-            }
         }
         LoadNewNode(node);
     }
 
-    private int ItemPrice(int index)
-    {
-        int sale = index < itemSalesPercentages.Length ? itemSalesPercentages[index] : 100;
-        return (int)Math.Round(buyableItemsList[index].creditsWorth * (sale / 100f));
-    }
+    private int ItemPrice(int index) => buyableItemsList[index].creditsWorth;
 
     /// <summary>Fills the text's markers: the store lists with "* Name  //  Price: $N" lines, costs and balances.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -298,11 +286,7 @@ public partial class Terminal : NetworkBehaviour
         {
             var sb = new StringBuilder();
             for (int i = 0; i < buyableItemsList.Length; i++)
-            {
-                int sale = i < itemSalesPercentages.Length ? itemSalesPercentages[i] : 100;
                 sb.Append($"\n* {buyableItemsList[i].itemName}  //  Price: ${ItemPrice(i)}");
-                if (sale < 100) sb.Append($"   ({100 - sale}% OFF!)");
-            }
             text = text.Replace("[buyableItemsList]", sb.ToString());
         }
         if (text.Contains("[unlockablesSelectionList]"))

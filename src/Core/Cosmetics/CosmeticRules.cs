@@ -4,16 +4,17 @@ namespace ZalleZa.Core.Cosmetics;
 
 public static class PointsRules
 {
-    /// <summary>Points for money really paid at the counter, rounded down: 20 % of 500 makes 100, 20 % of 4 makes 0.</summary>
+    /// <summary>
+    /// Points for money really paid at the counter, rounded down: 20 % of 500 makes 100, 20 % of 4
+    /// makes 0. The caller only passes a real credit increase and the host's percent, already
+    /// clamped to 0-100.
+    /// </summary>
     public static int EarnedFromSale(int paid, int percent)
-    {
-        if (paid <= 0 || percent <= 0) return 0;
         // long keeps a large sale from overflowing before the division.
-        return (int)((long)paid * Math.Min(percent, 100) / 100);
-    }
+        => (int)((long)paid * percent / 100);
 
-    /// <summary>The balance after paying; never below 0.</summary>
-    public static int Spend(int points, int price) => Math.Max(0, points - Math.Max(0, price));
+    /// <summary>The balance after paying a price above 0; never below 0.</summary>
+    public static int Spend(int points, int price) => Math.Max(0, points - price);
 
     public static bool CanAfford(int points, int price) => points >= price;
 }

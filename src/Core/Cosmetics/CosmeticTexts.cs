@@ -15,7 +15,6 @@ public static class CosmeticTexts
         ["not_enough"] = "Not enough cosmetic points: this costs {0}, you have {1}.",
         ["price"] = "{0} points",
         ["header"] = "Your cosmetic points: {0}",
-        ["cost"] = "Cost: {0}",
     };
 
     private static readonly Dictionary<string, string> Portuguese = new()
@@ -27,7 +26,6 @@ public static class CosmeticTexts
         ["not_enough"] = "Pontos de cosmético insuficientes: custa {0}, você tem {1}.",
         ["price"] = "{0} pontos",
         ["header"] = "Seus pontos de cosmético: {0}",
-        ["cost"] = "Custo: {0}",
     };
 
     /// <summary>An unknown key comes back as itself, so a missing text shows up instead of throwing.</summary>

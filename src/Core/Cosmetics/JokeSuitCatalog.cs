@@ -10,7 +10,7 @@ public sealed class JokeSuit
         Name = name;
         ResourceName = resourceName;
         Free = free;
-        PricePoints = free ? 0 : pricePoints;
+        PricePoints = pricePoints;
     }
 
     public string Name { get; }

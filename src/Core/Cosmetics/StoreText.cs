@@ -39,7 +39,6 @@ public static class StoreText
     /// <summary>A balance line at the top of a store page (after its leading blank lines), once.</summary>
     public static string AddPointsHeader(string text, int balance, Language lang)
     {
-        text ??= "";
         string header = CosmeticTexts.Format(lang, "header", balance.ToString(CultureInfo.InvariantCulture));
         if (text.IndexOf(header, StringComparison.Ordinal) >= 0) return text;
         int start = 0;
@@ -48,18 +47,14 @@ public static class StoreText
     }
 
     /// <summary>
-    /// The purchase confirmation names the cost in points: its first "$N" becomes the points, or,
-    /// with no credit amount in the text, a cost line is added.
+    /// The purchase confirmation names the cost in points: its first "$N" becomes the points. The
+    /// game's confirmation text always carries the price, so a text without one stays as it is.
     /// </summary>
     public static string ShowConfirmCost(string text, int price, Language lang)
     {
-        text ??= "";
-        string cost = PriceText(price, lang);
         Match money = Money.Match(text);
-        if (money.Success)
-            return text.Substring(0, money.Index) + cost + text.Substring(money.Index + money.Length);
-        string body = text.TrimEnd();
-        return body + "\n" + CosmeticTexts.Format(lang, "cost", cost) + text.Substring(body.Length);
+        if (!money.Success) return text;
+        return text.Substring(0, money.Index) + PriceText(price, lang) + text.Substring(money.Index + money.Length);
     }
 
     public static string FillPointsMarker(string text, int balance)

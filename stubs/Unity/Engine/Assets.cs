@@ -67,10 +67,9 @@ namespace UnityEngine
         internal static readonly Material DefaultMaterial = new Material(Shader.Find("HDRP/Lit")) { name = "Default-Material" };
         public Material(Shader shader) { this.shader = shader; }
         public Material(Material source) { name = source.name; shader = source.shader; _props = new Dictionary<string, object>(source._props); }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Color color { set => SetColor("_Color", value); }
         public bool HasProperty(string name) => _props.ContainsKey(name) || (shader != null && shader.properties.Contains(name));
         public void SetColor(string name, Color v) => _props[name] = v;
-        public Color GetColor(string name) => _props.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
         public void SetTexture(string name, Texture v) => _props[name] = v;
         public Texture GetTexture(string name) => _props.TryGetValue(name, out var v) ? v as Texture : null;
         public void SetFloat(string name, float v) => _props[name] = v;
@@ -120,9 +119,8 @@ namespace UnityEngine.SceneManagement
 {
     public partial struct Scene
     {
-        public Scene(int handle, string name) { this.handle = handle; this.name = name; }
+        public Scene(int handle) { this.handle = handle; }
         public int handle { get; }
-        public string name { get; }
     }
 
     /// <summary>Loaded scenes as plain data: the game's main scene, "SampleSceneRelay", loaded anew (with a new
@@ -132,7 +130,7 @@ namespace UnityEngine.SceneManagement
         static readonly List<Scene> Scenes = new List<Scene>();
         static int _nextHandle = 1000;
         static SceneManager() => ResetScenes();
-        internal static void ResetScenes() { Scenes.Clear(); Scenes.Add(new Scene(_nextHandle += 2, "SampleSceneRelay")); }
+        internal static void ResetScenes() { Scenes.Clear(); Scenes.Add(new Scene(_nextHandle += 2)); }
         public static int sceneCount => Scenes.Count;
         public static Scene GetSceneAt(int index) => Scenes[index];
     }

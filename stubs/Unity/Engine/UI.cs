@@ -35,7 +35,7 @@ namespace TMPro
         public string text { get => _text; set => _text = value ?? ""; }
         public TMP_FontAsset font;
         public Material fontSharedMaterial;
-        public float fontSize = 36f, fontSizeMin = 18f, fontSizeMax = 72f;
+        public float fontSizeMin = 18f, fontSizeMax = 72f;
         public bool enableAutoSizing, enableWordWrapping = true;
         public TextAlignmentOptions alignment = TextAlignmentOptions.TopLeft;
         public TextOverflowModes overflowMode;

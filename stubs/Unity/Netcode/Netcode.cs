@@ -205,7 +205,4 @@ public partial struct NetworkObjectReference
     }
 
     public static implicit operator NetworkObjectReference(NetworkObject networkObject) => new NetworkObjectReference(networkObject);
-    public static implicit operator NetworkObject(NetworkObjectReference reference)
-        => reference.TryGet(out var o) ? o : throw new InvalidOperationException("NetworkObject not found: " + reference.NetworkObjectId);
-    public static implicit operator GameObject(NetworkObjectReference reference) => ((NetworkObject)reference).gameObject;
 }

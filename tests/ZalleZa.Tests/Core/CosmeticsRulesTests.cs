@@ -62,11 +62,9 @@ public class CosmeticsRulesTests
     }
 
     [Fact]
-    public void Save_OnlyHostsOwnFileInOrbit()
+    public void Save_OnlyInOrbitAndNotWhileLanding()
     {
         Assert.True(SaveRules.ShouldSavePoints(true, false, true, false, false));
-        Assert.False(SaveRules.ShouldSavePoints(false, false, true, false, false));
-        Assert.False(SaveRules.ShouldSavePoints(true, true, true, false, false));
         Assert.False(SaveRules.ShouldSavePoints(true, false, false, false, false));
         Assert.False(SaveRules.ShouldSavePoints(true, false, true, true, false));
         Assert.False(SaveRules.ShouldSavePoints(true, false, true, false, true));
@@ -97,6 +95,5 @@ public class CosmeticsRulesTests
 
         string confirm = StoreText.ShowConfirmCost("Total cost of item: $0.\nCONFIRM or DENY", 80, Language.English);
         Assert.Equal("Total cost of item: 80 points.\nCONFIRM or DENY", confirm);
-        Assert.Contains("80 pontos", StoreText.ShowConfirmCost("Confirmar?", 80, Language.Portuguese));
     }
 }

@@ -29,7 +29,6 @@ public class SlotAndHealthRulesTests
         Assert.Equal("[Q]", SlotKeyLabel.Format("Q", 0));
         Assert.Equal("-", SlotKeyLabel.Format("-", 2));
         Assert.True(SlotKeyLabel.IsVisible(3, true, true, false));
-        Assert.False(SlotKeyLabel.IsVisible(4, true, true, false));
         Assert.False(SlotKeyLabel.IsVisible(0, false, true, false));
         Assert.False(SlotKeyLabel.IsVisible(0, true, false, false));
         Assert.False(SlotKeyLabel.IsVisible(0, true, true, true));

@@ -31,6 +31,10 @@ public sealed class IsolatedStart : AssemblyLoadContext
     /// The method's failed asserts fail the calling test; the thread's cultures are put back afterwards.
     public static void Run(Type type, string method, params object[] args)
     {
+        // The fixture's start has to come first: when a copy's start patches the game before it, the
+        // fixture's patched game methods end up bound to that copy's stand-in types and later tests
+        // fail with EntryPointNotFoundException.
+        TestGame.StartPlugin();
         var cultures = (CultureInfo.CurrentCulture, CultureInfo.CurrentUICulture);
         try
         {

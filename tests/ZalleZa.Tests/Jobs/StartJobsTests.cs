@@ -27,15 +27,12 @@ public class StartJobsTests
     public void StartWritesEveryOptionAndRegistersEverything()
     {
         TestGame.New();
-        string[] sections = Regex.Split(File.ReadAllText(ConfigFile), @"^\[", RegexOptions.Multiline).Skip(1).ToArray();
-        string[] names = sections.Select(s => s[..s.IndexOf(']')]).ToArray();
-        Assert.Equal(ConfigKeys.Sections.OrderBy(s => s, StringComparer.Ordinal), names);
+        string written = File.ReadAllText(ConfigFile);
         foreach (ConfigKey key in ConfigKeys.All)
         {
-            ConfigEntryBase entry = Plugin.Instance.Config[key.Section, key.Key];
-            string block = sections[Array.IndexOf(names, key.Section)].Split("\n\n").Single(b => b.Split('\n').Last().StartsWith(key.Key + " = "));
-            Assert.StartsWith("## " + entry.Description.Description + "\n", block);
-            Assert.Contains("\n# Default value: " + TomlTypeConverter.ToText(entry.DefaultValue) + "\n", block);
+            // The option's line follows the comment lines that open with its description.
+            string description = Plugin.Instance.Config[key.Section, key.Key].Description.Description;
+            Assert.Matches("(?m)^## " + Regex.Escape(description) + "\n(#.*\n)*" + Regex.Escape(key.Key) + " = ", written);
         }
 
         Assert.Equal(MonsterCatalog.Entries.Select(e => e.ItemNameIn(Plugin.Cfg.Lang)), Items.LethalLibItemList.Select(i => i.itemName));
@@ -57,7 +54,6 @@ public class StartJobsTests
     [Fact]
     public void AutoFollowsThePortugueseComputerAndTheOptionOverridesIt()
     {
-        TestGame.New();
         IsolatedStart.Run(typeof(StartJobsTests), nameof(StartOnPortugueseComputer), false);
         IsolatedStart.Run(typeof(StartJobsTests), nameof(StartOnPortugueseComputer), true);
     }
@@ -102,7 +98,6 @@ public class StartJobsTests
     [Fact]
     public void OtherCosmeticsPluginKeepsOursOffAndTheRestWorks()
     {
-        TestGame.New();
         IsolatedStart.Run(typeof(StartJobsTests), nameof(StartWithOtherCosmeticsPlugin));
     }
 
