@@ -157,6 +157,9 @@ public static class JokeSuits
                 // Both texture names are set, so whichever one the shader reads gets the picture.
                 material.SetTexture("_BaseColorMap", entry.Texture);
                 material.SetTexture("_MainTex", entry.Texture);
+                // The copy built on an earlier round object goes, as its hideFlags keep Unity
+                // from ever unloading it.
+                if (entry.Item.suitMaterial != null) UnityEngine.Object.Destroy(entry.Item.suitMaterial);
                 entry.Item.suitMaterial = material;
             }
         }
