@@ -7,8 +7,6 @@ using ZalleZa.Core.Cosmetics;
 using HarmonyLib;
 using LethalLib.Modules;
 using UnityEngine;
-using HM = System.Runtime.CompilerServices.MethodImplAttribute;
-using Opts = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace ZalleZa.Features.Cosmetics;
 

@@ -3,8 +3,6 @@ using ZalleZa.Core.Cosmetics;
 using HarmonyLib;
 using Unity.Netcode;
 using UnityEngine;
-using HM = System.Runtime.CompilerServices.MethodImplAttribute;
-using Opts = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace ZalleZa.Features.Cosmetics;
 

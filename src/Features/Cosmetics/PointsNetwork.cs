@@ -5,8 +5,6 @@ using HarmonyLib;
 using Unity.Collections;
 using Unity.Netcode;
 using UnityEngine;
-using HM = System.Runtime.CompilerServices.MethodImplAttribute;
-using Opts = System.Runtime.CompilerServices.MethodImplOptions;
 
 namespace ZalleZa.Features.Cosmetics;
 
