@@ -372,12 +372,12 @@ internal static class BeltBagScrap
         }
 
         // A null list is treated as empty.
-        List<HoarderBugItem> strandWires = HoarderBugAI.HoarderBugItems;
-        if (strandWires != null)
+        List<HoarderBugItem> hoardedItems = HoarderBugAI.HoarderBugItems;
+        if (hoardedItems != null)
         {
-            foreach (HoarderBugItem wire in strandWires)
+            foreach (HoarderBugItem hoarded in hoardedItems)
             {
-                if (wire != null && wire.itemGrabbableObject == item)
+                if (hoarded != null && hoarded.itemGrabbableObject == item)
                 {
                     return true;
                 }

@@ -163,7 +163,7 @@ namespace ZalleZa.Features.Cosmetics
 
             // These are the nodes zeroed in this pass. Any node zeroed earlier that is missing
             // here gets its credit cost back.
-            var exceptions = new HashSet<TerminalNode>(NodeComparer);
+            var zeroedNow = new HashSet<TerminalNode>(NodeComparer);
 
             // depois de montar o preço de cada um, cada nó de cosmético passa a custar 0 créditos
             foreach (List<TerminalNode> forItem in nodesByItem.Values)
@@ -172,11 +172,11 @@ namespace ZalleZa.Features.Cosmetics
                     // The credit cost becomes 0. LacksPoints does the points check in the
                     // LoadNewNodeIfAffordable prefix instead.
                     node.itemCost = 0;
-                    exceptions.Add(node);
+                    zeroedNow.Add(node);
                     Zeroed.Add(node);
                 }
 
-            RestoreDropped(exceptions);
+            RestoreDropped(zeroedNow);
             LogSummary($"{priceById.Count} cosméticos custam pontos em vez de dinheiro", when);
         }
 

@@ -71,20 +71,20 @@ internal static class ScanMoneyText
     {
         try
         {
-            TextMeshProUGUI binText = __instance.totalValueText;
-            if (binText == null || !Plugin.Cfg.ShowReais.Value)
+            TextMeshProUGUI totalText = __instance.totalValueText;
+            if (totalText == null || !Plugin.Cfg.ShowReais.Value)
             {
                 return; // em dólares o texto do jogo já está certo
             }
 
             // This runs every frame on the current text, which may already be in reais. It is
             // written back only when ToReais returns a different instance.
-            string original = binText.text;
+            string original = totalText.text;
             string replaced = MoneyText.ToReais(original);
             if (!ReferenceEquals(replaced, original))
             {
-                binText.enableWordWrapping = false; // o texto em reais é mais longo e não deve quebrar linha
-                binText.text = replaced;
+                totalText.enableWordWrapping = false; // o texto em reais é mais longo e não deve quebrar linha
+                totalText.text = replaced;
             }
         }
         catch (System.Exception e)

@@ -54,7 +54,7 @@ internal static class SlotValueLabels
         Vector3 offset = hud.utilitySlotKeyText.rectTransform.position - itemOnlyIcon.rectTransform.position;
         // If the key text sits 30 to the right and 20 above the exclusive slot icon, each label
         // goes 30 to the right and 20 below its slot icon.
-        Vector3 offsetY = new Vector3(offset.x, -offset.y, offset.z);
+        Vector3 mirroredOffset = new Vector3(offset.x, -offset.y, offset.z);
 
         for (int i = 0; i < SlotCount && i < icons.Length; i++)
         {
@@ -87,7 +87,7 @@ internal static class SlotValueLabels
 
             // Parenting to the icon makes the label follow it. The position is only used when the
             // label is cloned.
-            TextMeshProUGUI? label = HudLabels.FindOrCloneTabLabel(hud, icon.rectTransform, LabelName, icon.rectTransform.position + offsetY);
+            TextMeshProUGUI? label = HudLabels.FindOrCloneTabLabel(hud, icon.rectTransform, LabelName, icon.rectTransform.position + mirroredOffset);
             if (label == null)
             {
                 continue;

@@ -161,18 +161,18 @@ namespace ZalleZa.Features.Remains
 
         private static void AddScanNode(GameObject prefab, Item item, int scanNodeLayer)
         {
-            GameObject visual = new GameObject("ScanNode");
+            GameObject nodeObject = new GameObject("ScanNode");
             // Passing false keeps the local transform, so the node sits at the prefab centre and
             // inherits its scale.
-            visual.transform.SetParent(prefab.transform, false);
+            nodeObject.transform.SetParent(prefab.transform, false);
 
             // O scan só enxerga o que está na layer ScanNode.
-            visual.layer = scanNodeLayer;
+            nodeObject.layer = scanNodeLayer;
 
-            BoxCollider collider = visual.AddComponent<BoxCollider>();
+            BoxCollider collider = nodeObject.AddComponent<BoxCollider>();
             collider.isTrigger = true;
 
-            ScanNodeProperties node = visual.AddComponent<ScanNodeProperties>();
+            ScanNodeProperties node = nodeObject.AddComponent<ScanNodeProperties>();
             node.headerText = item.itemName;
             // Initial subtext. ApplyKiller overwrites it once both the value and the killer are
             // known.
