@@ -5,7 +5,7 @@ namespace ZalleZa.Core;
 
 public static class HudText
 {
-    private const float PoundsPerWeightUnit = 105f;
+    internal const float PoundsPerWeightUnit = 105f;
     private const double KilogramsPerPound = 0.4536;
 
     public static string ScrapValue(int value, bool isScrap, bool reais = false) =>

@@ -119,7 +119,7 @@ internal static class ShipRecharge
         if (!Entries.TryGetValue(id, out var entry))
         {
             // If the first sync in a row exceeds the limit, it'll go out in the very next frame.
-            entry = new Entry { LastSyncAt = now - 1f };
+            entry = new Entry { LastSyncAt = now - SyncThrottle.IntervalSeconds };
             Entries[id] = entry;
         }
         entry.LastSeenAt = now;

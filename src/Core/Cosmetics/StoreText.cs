@@ -9,7 +9,7 @@ namespace ZalleZa.Core.Cosmetics;
 // cosmetics show their price in points.
 public static class StoreText
 {
-    private const string PointsMarker = "[quadenexPoints]";
+    public const string PointsMarker = "[quadenexPoints]";
 
     // A credit price: "$" then digits, spaces allowed between them.
     private static readonly Regex Money = new Regex(@"\$\s*\d+", RegexOptions.CultureInvariant);

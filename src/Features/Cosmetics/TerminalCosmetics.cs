@@ -364,7 +364,7 @@ namespace ZalleZa.Features.Cosmetics
 
             // Invariant culture keeps the number's format independent of the player's locale.
             string percent = CosmeticPoints.State.Percent.ToString(CultureInfo.InvariantCulture);
-            return CosmeticTexts.Format(lang, "points_command", "[quadenexPoints]", percent);
+            return CosmeticTexts.Format(lang, "points_command", StoreText.PointsMarker, percent);
         }
 
         // Página da loja: a que leva a lista de itens ou a de desbloqueáveis.
