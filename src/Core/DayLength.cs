@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace ZalleZa.Core;
 
@@ -94,12 +95,12 @@ public sealed class HostRateEstimator
 // Tracks player life states between updates and reports who just died.
 public sealed class DeathWatcher
 {
-    private readonly System.Collections.Generic.Dictionary<int, bool> _aliveLastTime = new();
+    private readonly Dictionary<int, bool> _aliveLastTime = new();
 
-    public System.Collections.Generic.IReadOnlyList<int> Update(
-        System.Collections.Generic.IReadOnlyList<PlayerLife> players)
+    public IReadOnlyList<int> Update(
+        IReadOnlyList<PlayerLife> players)
     {
-        var died = new System.Collections.Generic.List<int>();
+        var died = new List<int>();
         for (int i = 0; i < players.Count; i++)
         {
             var p = players[i];

@@ -45,7 +45,7 @@ namespace ZalleZa.Features
                 return "-";
             }
 
-            return action.GetBindingDisplayString(0, default(InputBinding.DisplayStringOptions));
+            return action.GetBindingDisplayString(0);
         }
     }
 }

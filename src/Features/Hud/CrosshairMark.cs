@@ -6,7 +6,7 @@ using UnityEngine.UI;
 
 namespace ZalleZa.Features.Hud;
 
-// feat: adiciona no centro da tela uma mira simples e bem visível, junto da mira original do jogo.
+// Adiciona no centro da tela uma mira simples e bem visível, junto da mira original do jogo.
 //
 // A mira é filha do mesmo pai da mira original e copia as âncoras dela, centrando no meio do
 // retângulo original, então fica no mesmo lugar em qualquer resolução.

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace ZalleZa.Features.Hud;
 
-// feat: mostra a vida em números sob a barra vermelha de vida, no mesmo estilo dos números das teclas.
+// Mostra a vida em números sob a barra vermelha de vida, no mesmo estilo dos números das teclas.
 //
 // O rótulo é irmão da barra e fica centrado na borda de baixo dela.
 [HarmonyPatch]

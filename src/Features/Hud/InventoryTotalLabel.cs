@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 namespace ZalleZa.Features.Hud;
 
-// feat: mostra o total do que o jogador está carregando ao lado dos slots, sem abrir o menu.
+// Mostra o total do que o jogador está carregando ao lado dos slots, sem abrir o menu.
 //
 // O rótulo fica antes do primeiro slot, na mesma fileira, a uma fração do passo entre slots, e é
 // alinhado pela direita pra encostar no slot qualquer que seja o tamanho do texto.

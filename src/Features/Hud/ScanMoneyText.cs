@@ -5,7 +5,7 @@ using UnityEngine;
 
 namespace ZalleZa.Features.Hud;
 
-// feat: mostra os valores do scanner (de cada item e o total) em reais.
+// Mostra os valores do scanner (de cada item e o total) em reais.
 //
 // Reescreve o subText dos nós do scanner e o texto do total do HUD. Só troca o texto exibido.
 [HarmonyPatch]

@@ -6,7 +6,7 @@ using UnityEngine;
 
 namespace ZalleZa.Features.Hud;
 
-// feat: mostra o valor de cada item nas mãos junto do próprio slot, escondendo o rótulo quando o
+// Mostra o valor de cada item nas mãos junto do próprio slot, escondendo o rótulo quando o
 // slot não tem valor a mostrar.
 [HarmonyPatch]
 internal static class SlotValueLabels

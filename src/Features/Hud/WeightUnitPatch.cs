@@ -7,7 +7,7 @@ using UnityEngine;
 
 namespace ZalleZa.Features.Hud;
 
-// feat: mostra o peso carregado em kg em vez da unidade do jogo.
+// Mostra o peso carregado em kg em vez da unidade do jogo.
 //
 // O jogo escreve o peso no `weightCounter` dentro de `UpdateWeightCounter`; um posfixo nele troca o
 // texto. No primeiro frame de cada HUD o texto também é trocado, pra não esperar o próximo
